@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Thorlabs.MotionControl.FirmwareUpdateUtility
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public class App : Application
+    {
+    }
+}

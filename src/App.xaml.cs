@@ -5,7 +5,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
     /// <summary>
     /// Interaction logic for App.xaml
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
     }
 }

@@ -56,19 +56,19 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                         blockBaseAddress = 0;
                         break;
 
-                    case (RecordType.Data):
+                    case (RecordType.DataRecord):
                         // A record that begins after the end of the previous record starts a new
                         // block; a record that starts at or before that end is appended to the
                         // current block, even if it overlaps or goes backwards.
-                        if (hexRecord.BaseAddressOffset > blockBaseAddress)
+                        if (hexRecord.Address > blockBaseAddress)
                         {
                             // New block detected...
-                            currentLinearBaseAddress = hexRecord.BaseAddressOffset;
+                            currentLinearBaseAddress = hexRecord.Address;
                         }                        
                         StoreBytes(extendedAddress + currentLinearBaseAddress, hexRecord.Data);
                         // End of the record just stored, e.g. offset 0x100 with 16 bytes gives
                         // 0x110, so a following record at 0x110 continues the same block.
-                        blockBaseAddress = hexRecord.BaseAddressOffset + hexRecord.Data.Length;
+                        blockBaseAddress = hexRecord.Address + hexRecord.Data.Length;
                         break;
                 }
             }

@@ -377,8 +377,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         internal string FirmwarePathInUse()
         {
-            // The path is always the Firmware folder beside the executable. The custom-path
-            // settings are not read here.
+            // The folder given by /f while UseCustomFirmwareLocation is set, otherwise the
+            // Firmware folder beside the executable.
+            if (UseCustomFirmwareLocation)
+            {
+                return CustomFirmwarePath;
+            }
             return System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\Firmware";
         }
 
@@ -1452,6 +1456,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
 
         internal delegate void ProgressUpdateHandler(int progress);
+
+        internal delegate void WriteProgress(int written, int totalToWrite);
 
         #endregion
 

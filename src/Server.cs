@@ -323,6 +323,18 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             MGMSG_RACK_GET_BAYUSED = 0x61,
         }
 
+        internal enum DeviceID
+        {
+            USBDevice = SRCDEST_USBUNIT,
+            RackControllerHost = SRCDEST_RACK,
+            RackBay1 = SRCDEST_MOD_BAY0,
+            RackBay2 = SRCDEST_MOD_BAY1,
+            RackBay3 = SRCDEST_MOD_BAY2,
+            RackBay4 = SRCDEST_MOD_BAY3,
+            RackBay5 = SRCDEST_MOD_BAY4,
+            RackBay6 = SRCDEST_MOD_BAY5
+        }
+
         internal enum ProgrammingRoutine
         {
             PICProgramming,

@@ -8,7 +8,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.FTD2XX
         internal bool HighSpeed;
         internal bool Opened;
         internal string SerialNumber;
-        internal FTDI.DeviceType FTDIDeviceType;
+        internal DeviceType FTDIDeviceType;
 
         /// <summary>
         /// The device id packs the vendor id in the upper 16 bits and the product id in the lower

@@ -187,7 +187,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         /// </remarks>
         internal static void EnterSysteMemoryBootMode(IReadWrite communicationPort)
         {
-            byte[] sendData = new byte[1] { (byte)Bootloader.Commands.SystemMemoryBoot };
+            byte[] sendData = new byte[1] { Bootloader.EnterSystemBootModeSpecialCommand };
 
             try
             {
@@ -354,7 +354,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
             byte[] sendData = null;
             byte bytesXOR = 0;
 
-            sendData = new byte[2] { (byte)Bootloader.Commands.Write, (byte)(0xFF - (int)Bootloader.Commands.Write) };
+            sendData = new byte[2] { (byte)Bootloader.Commands.WriteMemory, (byte)(0xFF - (int)Bootloader.Commands.WriteMemory) };
 
             try
             {

@@ -1,7 +1,6 @@
 using System;
 
 // Project specific namespaces...
-using Thorlabs.MotionControl.FirmwareUpdateUtility.Interfaces;
 using Thorlabs.MotionControl.FirmwareUpdateUtility.IntelHex;
 
 
@@ -12,6 +11,9 @@ using System.IO;
 // Sub namespace of: Thorlabs.MotionControl.FirmwareUpdateUtility;
 namespace Thorlabs.MotionControl.FirmwareUpdateUtility.ReprogrammingSchemes.dsPIC33E
 {
+    using Thorlabs.MotionControl.FirmwareUpdateUtility.Interfaces;
+    using Convert = System.Convert;
+
     /// <summary>
     /// Bootloader scheme that streams the HEX file lines themselves, in batches, inside SOH/EOT
     /// framed packets with a CRC-16 trailer and DLE escaping.

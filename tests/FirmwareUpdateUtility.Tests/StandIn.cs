@@ -47,6 +47,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
             return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
         }
 
+        internal string RecordedText(string unitSerial)
+        {
+            return File.ReadAllText(Path.Combine(Folder, unitSerial + ".flash"));
+        }
+
         internal static string Hex(IEnumerable<byte> bytes)
         {
             return string.Concat(bytes.Select(b => b.ToString("X2")));

@@ -7,6 +7,7 @@ using Thorlabs.MotionControl.FirmwareUpdateUtility.IntelHex;
 namespace Thorlabs.MotionControl.FirmwareUpdateUtility.DSPIC33F
 {
     using Convert = System.Convert;
+
 /// <summary>
 /// dsPIC33FJ32MC304 parameters. Addresses are word addresses of 2 bytes each. Erasing uses
 /// 0x800-byte blocks, and writing uses 256-byte rows.

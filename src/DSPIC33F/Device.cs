@@ -7,6 +7,7 @@ using Thorlabs.MotionControl.FirmwareUpdateUtility.IntelHex;
 namespace Thorlabs.MotionControl.FirmwareUpdateUtility.DSPIC33F
 {
     using Convert = System.Convert;
+
 /// <summary>
 /// Base for dsPIC33F devices that talk a serial bootloader protocol. Each frame starts with two
 /// 0x55 bytes and ends with 0x04. Any 0x04, 0x05 or 0x55 inside the payload is escaped with a

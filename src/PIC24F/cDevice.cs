@@ -6,6 +6,7 @@ using Thorlabs.MotionControl.FirmwareUpdateUtility.IntelHex;
 namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
 {
     using Convert = System.Convert;
+
     [Serializable()]
     public class BadCheckSumException : Exception
     {

@@ -18,13 +18,13 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
             StandIn.HexLine(0x0000, 1)
         };
 
-        private static DataRecordCollection DataRecords(string path)
+        internal static DataRecordCollection DataRecords(string path)
         {
             RecordCollection records = RecordCollection.ReadIntelHexFile(path);
             return DataRecordCollection.Create(ref records);
         }
 
-        private static string[] Blocks(DataRecordCollection records, string addressFormat)
+        internal static string[] Blocks(DataRecordCollection records, string addressFormat)
         {
             return records.Select(r => r.Address.ToString(addressFormat) + " " + StandIn.Hex(r.Data)).ToArray();
         }

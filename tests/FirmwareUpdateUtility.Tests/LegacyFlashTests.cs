@@ -105,9 +105,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
                 Assert.Null(standIn.Flash(standIn.Reprogrammer.USBNodes[0].RootDevices[0]));
 
                 Assert.Equal(new[] { "off", "on" }, prompts);
-                RecordCollection records = RecordCollection.ReadIntelHexFile(path);
-                var rows = PIC24FJ64GA104.CreateRowData(DataRecordCollection.Create(ref records));
-                Assert.Equal(rows.Select(r => r.Address.ToString("X6") + " " + StandIn.Hex(r.Data)), standIn.Recorded("67000009"));
+                Assert.Equal(FlashTests.Blocks(PIC24FJ64GA104.CreateRowData(FlashTests.DataRecords(path)), "X6"), standIn.Recorded("67000009"));
             }
         }
     }

@@ -118,7 +118,8 @@ static void Reply(Port *p, const unsigned char *bytes, size_t count)
     p->rxLength += count;
 }
 
-static void Record(const Unit *u, const char *mode, const char *format, ...)
+/* Appends to "<unit serial>.flash" beside the device file: the bytes given, or else the text of format. */
+static void Record(const Unit *u, const unsigned char *bytes, size_t count, const char *format, ...)
 {
     const char *path = getenv("FTD2XX_STUB_DEVICES");
     const char *slash = path ? strrchr(path, '/') : NULL;
@@ -126,13 +127,20 @@ static void Record(const Unit *u, const char *mode, const char *format, ...)
     FILE *file;
     va_list args;
     snprintf(name, sizeof name, "%.*s%s.flash", slash ? (int)(slash - path + 1) : 0, path ? path : "", u->serial);
-    if ((file = fopen(name, mode)) == NULL)
+    if ((file = fopen(name, "ab")) == NULL)
     {
         return;
     }
-    va_start(args, format);
-    vfprintf(file, format, args);
-    va_end(args);
+    if (bytes != NULL)
+    {
+        fwrite(bytes, 1, count, file);
+    }
+    else
+    {
+        va_start(args, format);
+        vfprintf(file, format, args);
+        va_end(args);
+    }
     fclose(file);
 }
 
@@ -145,7 +153,7 @@ static void RecordBlock(const Unit *u, unsigned long address, int addressDigits,
         sprintf(text + i * 2, "%02X", data[i]);
     }
     text[i * 2] = 0;
-    Record(u, "a", "%0*lX %s\n", addressDigits, address, text);
+    Record(u, NULL, 0, "%0*lX %s\n", addressDigits, address, text);
 }
 
 /* ---- APT messages ---- */
@@ -447,7 +455,7 @@ static void Loader(Port *p, const unsigned char *b, size_t n)
     }
     if (strcmp(u->loader, "srec") == 0)
     {
-        Record(u, "a", "%.*s", (int)n, (const char *)b);
+        Record(u, b, n, NULL);
     }
     else if (strcmp(u->loader, "fpga") == 0)
     {
@@ -460,7 +468,7 @@ static void Loader(Port *p, const unsigned char *b, size_t n)
             }
             else
             {
-                Record(u, "a", "%.*s", (int)n, (const char *)b);
+                Record(u, b, n, NULL);
             }
         }
         else if (command == 'c')

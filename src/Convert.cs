@@ -31,9 +31,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             try
             {
-                // Only arrays longer than four bytes are rejected here. A shorter array makes
-                // Marshal.Copy throw, and that surfaces as the generic message below.
-                if (bytByteArray.Length > 4)
+                // Only four-byte arrays are taken, so nothing is pinned for an array of another
+                // size.
+                if (bytByteArray.Length != 4)
                 {
                     throw (new Exception("Cannot convert byte array to long, as array is wrong size."));
                 }
@@ -209,10 +209,10 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             // settings.
             buffer = Encoding.Default.GetBytes(strByteString);
             // The pinned value starts at zero, so strings shorter than four characters leave the
-            // high bytes zero.
+            // high bytes zero. At most the first four bytes fit in it.
             GCHandle handle = GCHandle.Alloc(num, GCHandleType.Pinned);
             IntPtr ptr = handle.AddrOfPinnedObject();
-            Marshal.Copy(buffer, 0, ptr, strByteString.Length);
+            Marshal.Copy(buffer, 0, ptr, Math.Min(strByteString.Length, 4));
             int num2 = Marshal.ReadInt32(ptr);
             handle.Free();
             return num2;

@@ -107,9 +107,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         internal void SetChildCommunicationsOpen(bool open)
         {
-            // Only recurses through the children and sets no flag on any device, so calling it
-            // changes no CommunicationsOpen value.
-            foreach (Device device in _childDevices) { device.SetChildCommunicationsOpen(open); }
+            // Sets the flag on every descendant, children first and then their own children.
+            foreach (Device device in _childDevices) { device.CommunicationsOpen = open; device.SetChildCommunicationsOpen(open); }
         }
 
         internal bool CommunicationsOpen

@@ -106,6 +106,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 // Check to see if a automatic batch programming add chain (and optional minProductIndex) was passed
                 if (parameter.StartsWith("/add"))
                 {
+                    // A trailing "/add" with nothing after it is ignored.
+                    if (parameter == "/add" && i + 1 == parameters.Length) { return; }
+
                     // prepare for quick and then check for cleaner command line
                     if(parameter == "/add")
                     {
@@ -129,7 +132,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     {
                         _repgorammer.AddDeviceManually(hostUSBNode.SerialNumber, hostUSBNode.Description);
                         string addDeviceName = addChain[0];
-                        if (addChain.Length > 1) { Int32.TryParse(addChain[1], out minProductIndex); }
+                        if (addChain.Length > 1 && !Int32.TryParse(addChain[1], out minProductIndex)) { minProductIndex = 1; }
                         // Assumes the node just added ends up at index 0 of USBNodes, and that the
                         // device added under it is its first root device.
                         _repgorammer.AddDeviceManually(_repgorammer.USBNodes[0],addDeviceName, minProductIndex, 80, true);

@@ -368,6 +368,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
             catch (Exception ex)
             {
+                // A step that fails leaves the ports open, so they are closed here as well.
+                CloseAllUSBNodeComms();
                 DeviceSearchInProgress = false;
                 throw ex;
             }
@@ -393,22 +395,39 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// <summary>
         /// The handler is attached on each start and detached inside DoWork. Without the detach, a
         /// later RunWorkerAsync would also run this work. RunWorkerAsync throws
-        /// InvalidOperationException if the worker is still busy.
+        /// InvalidOperationException if the worker is still busy, and the handler is then detached
+        /// before the exception goes on.
         /// </summary>
         internal void StartReprogrammingDevice()
         {
             _backgroundWorker.DoWork += bwStartReprogramming_DoWork;
-            _backgroundWorker.RunWorkerAsync();
+            try
+            {
+                _backgroundWorker.RunWorkerAsync();
+            }
+            catch (InvalidOperationException)
+            {
+                _backgroundWorker.DoWork -= bwStartReprogramming_DoWork;
+                throw;
+            }
         }
 
         /// <summary>
         /// This uses the same worker as reprogramming, so discovery cannot start while a
-        /// reprogramming run is still active.
+        /// reprogramming run is still active; that start throws, as above.
         /// </summary>
         internal void StartHardwareDiscovery()
         {
             _backgroundWorker.DoWork += bwStartHardwareDiscovery_DoWork;
-            _backgroundWorker.RunWorkerAsync();
+            try
+            {
+                _backgroundWorker.RunWorkerAsync();
+            }
+            catch (InvalidOperationException)
+            {
+                _backgroundWorker.DoWork -= bwStartHardwareDiscovery_DoWork;
+                throw;
+            }
         }
 
 
@@ -486,10 +505,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
             catch (Exception ex)
             {
-                // The steps run in this order: detach the handler, clear Reprogramming, notify
-                // ProgrammingError subscribers, then rethrow so the worker's completion also
-                // carries the error.
+                // The steps run in this order: detach the handler, close the port that the failed
+                // scheme left open, clear Reprogramming, notify ProgrammingError subscribers, then
+                // rethrow so the worker's completion also carries the error.
                 _backgroundWorker.DoWork -= bwStartReprogramming_DoWork;
+                CloseAllUSBNodeComms();
                 Reprogramming = false;
                 OnProgrammingError(new System.Threading.ThreadExceptionEventArgs(ex));
                 throw;
@@ -1653,10 +1673,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
                     strName = objInfo.Description;
                     strDescriptionNames = objInfo.SerialNumber;
-                    // The serial and description are cut to 8 characters. Substring throws
-                    // ArgumentOutOfRangeException if either is shorter.
-                    strDeviceSerialNumbers[i - 1] = strDescriptionNames.Substring(0, 8);
-                    strDeviceDescriptions[i - 1] = strName.Substring(0, 8);
+                    // The serial and description are cut to at most 8 characters.
+                    strDeviceSerialNumbers[i - 1] = strDescriptionNames.Substring(0, Math.Min(8, strDescriptionNames.Length));
+                    strDeviceDescriptions[i - 1] = strName.Substring(0, Math.Min(8, strName.Length));
                 }
             }
 
@@ -2008,7 +2027,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                         {
                             objUSBNode.GetLegacyPacket(out objPacket);
                         }
-                        catch (FTD2XX.FTDI.ReadTimeOutException)
+                        catch (System.TimeoutException)
                         {
                             // A read timeout while asking about bay usage ends the search for this
                             // whole node, and the remaining bays are not queried.

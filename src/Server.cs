@@ -870,7 +870,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 // File date must have charaters to be an integer
 
                 // 13-10-2014 Ticket 32623 - User null to test in case of unknown devices
-                if (strFileDate.IsInt32() & (strFileDate.Length == _fileNameSerialNumberStringLength) & (objDevice.SoftwareVersion.ToString().Length > 0))
+                if (strFileDate.IsInt32() & (strFileDate.Length == _fileNameSerialNumberStringLength) & (objDevice.SoftwareVersion != null && objDevice.SoftwareVersion.ToString().Length > 0))
                 {
                     // Each difference is the device value minus the file value. A file of "030405"
                     // against a device at 3.4.7 gives 0, 0 and 2, so the device is reported as
@@ -936,21 +936,21 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 lngLastCharPos = strFirmwareFilePath.Length;
                 if (lngLastCharPos >= (".hex").Length)
                 {
-                    blnHexFileName = strFirmwareFilePath.IndexOf(".hex", lngLastCharPos - (".hex").Length+1, StringComparison.OrdinalIgnoreCase) != 0;
+                    blnHexFileName = strFirmwareFilePath.IndexOf(".hex", lngLastCharPos - (".hex").Length, StringComparison.OrdinalIgnoreCase) >= 0;
                 }
                 if (lngLastCharPos >= (".s").Length)
                 {
-                    blnSFileName = strFirmwareFilePath.IndexOf(".s", lngLastCharPos - (".s").Length+1, StringComparison.OrdinalIgnoreCase) != 0;
+                    blnSFileName = strFirmwareFilePath.IndexOf(".s", lngLastCharPos - (".s").Length, StringComparison.OrdinalIgnoreCase) >= 0;
                 }
 
                 // 13-10-2014 Ticket 32601 - SDP.mcs breaking loader
                 if (blnHexFileName)
                 {
-                    strFileDate = strFirmwareFilePath.Substring(lngLastCharPos -( (".hex").Length+_fileNameSerialNumberStringLength-1), _fileNameSerialNumberStringLength);
+                    strFileDate = strFirmwareFilePath.Substring(lngLastCharPos -( (".hex").Length+_fileNameSerialNumberStringLength), _fileNameSerialNumberStringLength);
                 }
                 else if (blnSFileName)
                 {
-                    strFileDate = strFirmwareFilePath.Substring(lngLastCharPos - ((".s").Length + _fileNameSerialNumberStringLength-1), _fileNameSerialNumberStringLength);
+                    strFileDate = strFirmwareFilePath.Substring(lngLastCharPos - ((".s").Length + _fileNameSerialNumberStringLength), _fileNameSerialNumberStringLength);
                 }
                 else
                 {
@@ -960,10 +960,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 // File date must have charaters to be an integer
                 if (strFileDate.IsInt32() & (strFileDate.Length > 0))
                 {
-                    strFileDate = "V" + int.Parse(strFileDate.Substring(1, 2)) + "." + int.Parse(strFileDate.Substring(3, 2)) + "." + int.Parse(strFileDate.Substring(5, 2));
+                    strFileDate = new Version(int.Parse(strFileDate.Substring(0, 2)), int.Parse(strFileDate.Substring(2, 2)), 0, int.Parse(strFileDate.Substring(4, 2))).ToString();
                 }
 
-                // Device version is a text string in the form "V.m.r"
+                // Device version is a Version with the revision in its fourth field, as
+                // discovery sets it, so its text is "major.minor.0.revision".
                 functionReturnValue = objDevice.SoftwareVersion.ToString() == strFileDate;
             }
             catch (Exception ex)

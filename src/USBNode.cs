@@ -97,7 +97,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
         }
 
-        private string m_strReadBuffer = null;
+        private string m_strReadBuffer = "";
 
         // the length of the receive time-out in milliseconds
 
@@ -119,8 +119,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             get
             {
-                // Throws if the buffer is still null. It becomes empty text only after
-                // DiscardPartReadMessage has run.
+                // The buffer starts as empty text, and DiscardPartReadMessage empties it again.
                 return (m_strReadBuffer.Length > 0);
             }
         }
@@ -241,12 +240,18 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         }
 
         /// <summary>
-        /// The finalizer closes the handle. If Close throws, the exception escapes from the
-        /// finalizer thread.
+        /// The finalizer closes the handle. A failed close is dropped, because an exception on the
+        /// finalizer thread would end the process.
         /// </summary>
         ~USBNode()
         {
-            CloseComms();
+            try
+            {
+                CloseComms();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         internal int SerialNumberPreFix
@@ -665,7 +670,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             // RTS is raised and the device is given 150 ms before the final purge, so bytes that
             // arrive while the line settles are thrown away.
             System.Threading.Thread.Sleep(150);
-            FTDI.Port.Purge(_deviceHandle, 0);
+            FTDI.Port.Purge(_deviceHandle, FTDI.Purge.PurgeRx | FTDI.Purge.PurgeTx);
 
             // ensures FT not expecting RX Xon
 
@@ -687,7 +692,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             // Bubble up the event
 			if (m_objParentUSBNodeCollection != null)
 			{				
-				// Passes the event up with this node's index. ItemNumber gives 0 if the node is
+				// Passes the event up with this node's index. ItemNumber gives -1 if the node is
 				// not in the collection.
 				m_objParentUSBNodeCollection.ChildUSBNodeSentMessageEvent(m_objParentUSBNodeCollection.ItemNumber(this),packet);
 			}	

@@ -229,12 +229,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         
         /// <summary>
-        /// Returns the last matching index, or 0 if the node is missing. A missing node and the
-        /// first node therefore look the same.
+        /// Returns the last matching index, or -1 if the node is missing.
         /// </summary>
         public int ItemNumber(USBNode objUSBNode)
         {
-            int index = 0;
+            int index = -1;
 
             for (int i = 0; i < Count; i++)
             {

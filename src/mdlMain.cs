@@ -13,13 +13,16 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
     static class mdlMain
     {
         /// <summary>
-        /// Adds devices manually after the program has been run from the command line.
+        /// Adds devices manually after the program has been run from the command line. Each
+        /// device goes under the node of its port, which is added when objUSBNodes lacks it.
         /// </summary>
-        public static void AddDevicesManually(string strSwitches)
+        public static void AddDevicesManually(string strSwitches, USBNodeCollection objUSBNodes)
         {
             string[] strLineElements;
             int i;
             string[] strDevicePathArray = null;
+            string strNodeSerialNumber = null;
+            USBNode objNode = null;
             Device newDevice = null;
             int intSN = 0;
             int intHWVersion = 0;
@@ -27,8 +30,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             try
             {
-                newDevice = new Device();
-
                 if ((strSwitches.Length > 0) & (strSwitches.Length >= strSwitches.Length))
                 {
                     strLineElements = strSwitches.Split(' ');
@@ -39,20 +40,23 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     {
                         if (strLineElements[i] == "/add" & i + 1 < strLineElements.Length)
                         {
+                            newDevice = new Device();
+
                             // The argument is split on ':' and both parts are read, so an argument
                             // without a colon throws and is wrapped below.
                             strDevicePathArray = strLineElements[i + 1].Split(':');
 
                             // A two-character first part is matched against the serial numbers of
-                            // attached devices by prefix; the parse result is discarded.
+                            // attached devices by prefix; the port's serial must be a number.
                             if (strDevicePathArray[0].Length == 2) // Length is 2 so the argument only contains the start of the serial number
                             {
-                                int.Parse(FTDI.Port.AllDeviceInformation().Find(device => device.SerialNumber.StartsWith(strDevicePathArray[0])).SerialNumber);
+                                strNodeSerialNumber = FTDI.Port.AllDeviceInformation().Find(device => device.SerialNumber.StartsWith(strDevicePathArray[0])).SerialNumber;
                             }
                             else
                             {
-                                int.Parse(strDevicePathArray[0]);
+                                strNodeSerialNumber = strDevicePathArray[0];
                             }
+                            int.Parse(strNodeSerialNumber);
 
 
                             intPositionOfHyphen = strDevicePathArray[1].IndexOf("-", 0, StringComparison.OrdinalIgnoreCase);
@@ -64,20 +68,20 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                                 intSN = int.Parse(strDevicePathArray[1] + "000000");
                                 intHWVersion = 1;
                             }
-                            else if (strDevicePathArray[1].Length == 8 & intPositionOfHyphen == 0)
+                            else if (strDevicePathArray[1].Length == 8 & intPositionOfHyphen == -1)
                             {
                                 intSN = int.Parse(strDevicePathArray[1]);
                                 intHWVersion = 1;
                             }
-                            else if (intPositionOfHyphen == 3)
+                            else if (intPositionOfHyphen == 2)
                             {
                                 intSN = int.Parse(strDevicePathArray[1].Substring(0, 2) + "000000");
-                                intHWVersion = int.Parse(strDevicePathArray[1].Substring(intPositionOfHyphen, strDevicePathArray[1].Length - intPositionOfHyphen));
+                                intHWVersion = int.Parse(strDevicePathArray[1].Substring(intPositionOfHyphen + 1));
                             }
                             else if (intPositionOfHyphen > 3)
                             {
-                                intSN = int.Parse(strDevicePathArray[1].Substring(0, intPositionOfHyphen - 1));
-                                intHWVersion = int.Parse(strDevicePathArray[1].Substring(intPositionOfHyphen, strDevicePathArray[1].Length - intPositionOfHyphen));
+                                intSN = int.Parse(strDevicePathArray[1].Substring(0, intPositionOfHyphen));
+                                intHWVersion = int.Parse(strDevicePathArray[1].Substring(intPositionOfHyphen + 1));
                             }
 
                             // The serial number is set before the flags are derived from it, and
@@ -96,6 +100,13 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                             newDevice.SoftwareResetable = false;
 
                             newDevice.ShortDescription = "Unknown";
+
+                            objNode = objUSBNodes.Find(node => node.SerialNumber == strNodeSerialNumber);
+                            if (objNode == null)
+                            {
+                                objNode = objUSBNodes.Add(strNodeSerialNumber, string.Empty, string.Empty);
+                            }
+                            objNode.RootDevices.Add(newDevice);
                         }
                     }
                 }
@@ -114,7 +125,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// </summary>
         public static bool CommandLineSwitchSet(ref string strSwitch)
         {
-            string strSwitches = null;
+            string strSwitches = string.Join(" ", Environment.GetCommandLineArgs());
             string[] strLineElements;
             int i;
 

@@ -53,15 +53,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.FTD2XX
             PurgeTx = 2
         }
 
-        /// <summary>
-        /// A read that ended before the requested bytes arrived.
-        /// </summary>
-        [Serializable]
-        internal class ReadTimeOutException : Exception
-        {
-            internal ReadTimeOutException(string message) : base(message) { }
-        }
-
         #region Driver entry points
 
         [DllImport(DriverLibrary)]

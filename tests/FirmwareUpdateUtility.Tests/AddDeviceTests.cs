@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -44,6 +45,32 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
             Assert.True(Server.StringIsValidSerialNumber("83000001"));
             Assert.False(Server.StringIsValidSerialNumber("8300001"));
             Assert.False(Server.StringIsValidSerialNumber("83ABCDEF"));
+        }
+
+        [Fact]
+        public void AddSwitchesPutEachUnitUnderItsPort()
+        {
+            using (var standIn = new StandIn("83000001 0x50 83000001 TDC001 1.0.0 1 1 apt DC Servo Driver", "27000001 0x50 27000001 KDC101 2.1.4 2 1 stm32 Motor Controller"))
+            {
+                USBNodeCollection nodes = standIn.Reprogrammer.USBNodes;
+
+                mdlMain.AddDevicesManually("FirmwareUpdateUtility.exe /add 83:83000004-2 /add 27000001:27000005 /add 27:27-3", nodes);
+
+                Assert.Equal(new[] { "83000001", "27000001" }, Enumerable.Range(0, nodes.Count).Select(i => nodes[i].SerialNumber));
+                Assert.Equal(new[] { "83000004-2" }, nodes[0].RootDevices.Cast<Device>().Select(d => d.SerialNumber + "-" + d.HardwareVersion));
+                Assert.Equal(new[] { "27000005-1", "27000000-3" }, nodes[1].RootDevices.Cast<Device>().Select(d => d.SerialNumber + "-" + d.HardwareVersion));
+                Assert.True(nodes[1].RootDevices[1].AddedManually);
+            }
+        }
+
+        [Fact]
+        public void SwitchIsLookedForOnTheProgramsCommandLine()
+        {
+            string absent = "/no-such-switch";
+            string present = Environment.GetCommandLineArgs().First(a => a.Length > 0 && !a.Contains(" "));
+
+            Assert.False(mdlMain.CommandLineSwitchSet(ref absent));
+            Assert.True(mdlMain.CommandLineSwitchSet(ref present));
         }
     }
 }

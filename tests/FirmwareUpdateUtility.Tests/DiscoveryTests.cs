@@ -50,11 +50,35 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
                 Assert.Equal("90000002", card.SerialNumber);
                 Assert.Equal(0x22, card.MessageDestinationID);
                 Assert.Equal(Server.SoftwareState.Unknown, card.SoftwareState);
+                Assert.False(nodes[0].IncompleteRXMessageRead);
+
+                // The power state and the open port reach the rack's cards; "Rack" is a short description.
+                standIn.Reprogrammer.DiscoverPowerOnState();
+                Assert.True(card.PowerIsOn);
+                standIn.Reprogrammer.OpenComms(ref rackDevice);
+                Assert.True(card.CommunicationsOpen);
+                standIn.Reprogrammer.CloseComms(rackDevice);
+                Assert.False(card.CommunicationsOpen);
 
                 standIn.Units(single, rack, usedBay);
                 standIn.Discover();
 
                 Assert.Equal(new[] { "27000001", "70000001" }, Enumerable.Range(0, nodes.Count).Select(i => nodes[i].SerialNumber));
+            }
+        }
+
+        [Fact]
+        public void FailedDiscoveryClosesThePortsItOpened()
+        {
+            // No query is known for serial prefix 11, so the search fails at the second port.
+            using (var standIn = new StandIn("27000003 0x50 27000003 KDC101 2.1.4 2 1 stm32 Motor Controller", "11000001 0x50 11000001 XYZ001 1.0.0 1 1 - Unknown Unit"))
+            {
+                standIn.Discover();
+
+                var nodes = standIn.Reprogrammer.USBNodes;
+                Assert.Equal(2, nodes.Count);
+                Assert.False(nodes[0].CommunicationsOpen);
+                Assert.False(nodes[1].CommunicationsOpen);
             }
         }
     }

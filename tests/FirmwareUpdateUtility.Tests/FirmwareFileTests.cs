@@ -66,6 +66,33 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
         }
 
         [Fact]
+        public void DeviceWithNoSoftwareVersionIsOlderThanItsFirmwareFile()
+        {
+            using (var standIn = new StandIn())
+            {
+                standIn.Write("163065_01_03_020104.hex");
+                var device = new Device { SerialNumber = "27000001", DeviceType = Server.DeviceType.KDCProcessorVersion2, SoftwareVersion = null };
+
+                Assert.Equal(Server.SoftwareState.Older, Server.SoftwareVersionState(standIn.Folder, device));
+            }
+        }
+
+        [Theory]
+        [InlineData("163065_01_03_020104.hex", "27000001", 2, 2, 1, 4)]
+        [InlineData("161580_01_01_010001.s", "81000001", 1, 1, 0, 1)]
+        public void InDateCheckReadsTheVersionFieldOfHexAndSFiles(string file, string serial, int hardwareVersion, int major, int minor, int revision)
+        {
+            using (var standIn = new StandIn())
+            {
+                standIn.Write(file);
+                var device = new Device { SerialNumber = serial, HardwareVersion = hardwareVersion, SoftwareVersion = new Version(major, minor, 0, revision) };
+                device.SetFlagsBasedOnSerialNumber();
+
+                Assert.True(Server.SoftwareVersionInDate(standIn.Folder, ref device));
+            }
+        }
+
+        [Fact]
         public void SoftwareStateIsUnknownWhenNoFirmwareFileMatches()
         {
             using (var standIn = new StandIn())

@@ -89,5 +89,21 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
                 Assert.Empty(standIn.Recorded("27000002"));
             }
         }
+
+        [Fact]
+        public void LoaderThatDoesNotAnswerFailsTheRunAndClosesThePort()
+        {
+            // The unit behind this port takes APT messages only, so the PIC24F erase gets no reply.
+            using (var standIn = new StandIn("67000002 0x50 67000002 TBD001 1.0.0 1 1 apt Brushless Controller"))
+            {
+                standIn.Write("162468_01_02_010001.hex", HexImage.Skip(1).ToArray());
+                standIn.Discover();
+
+                Assert.NotNull(standIn.Flash(standIn.Reprogrammer.USBNodes[0].RootDevices[0]));
+
+                Assert.False(standIn.Reprogrammer.USBNodes[0].CommunicationsOpen);
+                Assert.False(standIn.Reprogrammer.Reprogramming);
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -86,12 +87,19 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
             {
                 string path = standIn.Write("162468_01_02_010001.hex", StandIn.HexLine(0x0000, 0, 1, 2, 3, 4), StandIn.HexLine(0x0000, 1));
                 var prompts = new List<string>();
+                Exception busyStart = null;
                 standIn.Reprogrammer.PropertyChanged += (s, e) =>
                 {
                     if (e.PropertyName == "TargetDeviceNeedsToBePoweredOff" && standIn.Reprogrammer.TargetDeviceNeedsToBePoweredOff)
                     {
                         prompts.Add("off");
+                        // The worker is busy flashing, so a search cannot start now.
+                        busyStart = busyStart ?? Xunit.Record.Exception(() => standIn.Reprogrammer.StartHardwareDiscovery());
                         standIn.Units();
+                    }
+                    if (e.PropertyName == "DeviceSearchInProgress")
+                    {
+                        prompts.Add("search");
                     }
                     if (e.PropertyName == "TargetDeviceNeedsToBePoweredOn" && standIn.Reprogrammer.TargetDeviceNeedsToBePoweredOn)
                     {
@@ -102,10 +110,17 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
                 standIn.Reprogrammer.AddDeviceManually("67000009", "Brushless Controller");
                 standIn.Reprogrammer.AddDeviceManually(standIn.Reprogrammer.USBNodes[0], "67000009", 1, 0x50, true);
 
-                Assert.Null(standIn.Flash(standIn.Reprogrammer.USBNodes[0].RootDevices[0]));
+                Device unit = standIn.Reprogrammer.USBNodes[0].RootDevices[0];
+
+                Assert.Null(standIn.Flash(unit));
 
                 Assert.Equal(new[] { "off", "on" }, prompts);
+                Assert.IsType<InvalidOperationException>(busyStart);
                 Assert.Equal(FlashTests.Blocks(PIC24FJ64GA104.CreateRowData(FlashTests.DataRecords(path)), "X6"), standIn.Recorded("67000009"));
+
+                // The refused search does not run along with the next flash.
+                Assert.Null(standIn.Flash(unit));
+                Assert.Equal(new[] { "off", "on", "off", "on" }, prompts);
             }
         }
     }

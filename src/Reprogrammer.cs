@@ -909,7 +909,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             STM32.Device.EnterSysteMemoryBootMode(objUSBNode);
             STM32.Bootloader.Commands[] cmds;
-            STM32.Device.Get(objUSBNode, options, out cmds);
+            STM32.Device.Get(objUSBNode, out options, out cmds);
             // Only pages 0 to 4 are erased, so the image written next must fit within them.
             STM32.Device.ExtendedEraseMemory(objUSBNode, new ushort[] { 0, 1, 2, 3, 4 });
             STM32.Device.WriteToMemory(objUSBNode, objSortedRecords, WriteProgessUpdateHandler);

@@ -156,7 +156,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
 
                    while (!endOfPacketFlag)
                    {
-                 
+                       bool escaped = false;
                        bytesread = 0;
                        communicationPort.Read(ref packetSnippet, 1, ref bytesread);
                        if (bytesread == 0)
@@ -177,6 +177,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
                            // below like ordinary data.
                            case 0x05:
 
+                               escaped = true;
                                bytesread = 0;
 
                                communicationPort.Read(ref packetSnippet, 1, ref bytesread);
@@ -189,9 +190,8 @@ internal abstract class Device : FirmwareUpdateUtility.Device
                                break;
                        }
                        // Unescaped 0x55 and 0x04 are framing bytes and are excluded from the sum
-                       // and the data. An escaped literal of the same value is excluded too,
-                       // because only the byte value is tested here.
-                       if (!(packetSnippet[0] == 0x55) & !(packetSnippet[0] == 0x04))
+                       // and the data. An escaped literal of the same value is data.
+                       if (escaped | (!(packetSnippet[0] == 0x55) & !(packetSnippet[0] == 0x04)))
                        {
                            checksum = checksum + packetSnippet[0];
                            receivedData.Add(packetSnippet[0]);

@@ -77,8 +77,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Motorola
         private static bool TryParseSRecordType(string @record, ref SRecordType type)
         {
             // The enum is parsed from the text "S0", "S1" and so on. Lines shorter than two
-            // characters make Substring throw instead of returning false.
-            return Enum.TryParse(@record.Substring(0, NumberOfTypeCharacters), out type);
+            // characters, and digits that name no member, are not a type.
+            return @record.Length >= NumberOfTypeCharacters && Enum.TryParse(@record.Substring(0, NumberOfTypeCharacters), out type) && Enum.IsDefined(typeof(SRecordType), type);
         }
 
         public static bool TryParse(string recordString, out SRecord @record)

@@ -150,6 +150,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
 
                     while (receiveComplete == false)
                     {
+                        bool escaped = false;
                         bytesRead = 0;
                         communicationPort.Read(ref incomingBytes, 1, ref bytesRead);
                         if (bytesRead == 0) throw new TimeoutException("Timeout reading byte from communication port.");
@@ -162,6 +163,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
                                 break;
 
                             case (byte)Bootloader.ControlCharacters.DLE: //The intander message has over flowed with data which is a "command word". 
+                                escaped = true;
                                 bytesRead = 0;
                                 // A DLE is dropped and the byte after it is taken as data, so
                                 // escaped STX or ETX bytes do not end the packet.
@@ -176,8 +178,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
                         }
 
                         // Payload bytes and the checksum are summed, so a valid packet sums to
-                        // zero modulo 256; the last byte of the data returned is the checksum.
-                        if (!(incomingBytes[0] == (byte)Bootloader.ControlCharacters.STX) & !(incomingBytes[0] == (byte)Bootloader.ControlCharacters.ETX))
+                        // zero modulo 256; the last byte of the data returned is the checksum. An
+                        // escaped STX or ETX is data too.
+                        if (escaped | (!(incomingBytes[0] == (byte)Bootloader.ControlCharacters.STX) & !(incomingBytes[0] == (byte)Bootloader.ControlCharacters.ETX)))
                         {
                             checkSumYes += incomingBytes[0];
                             sentData.Add(incomingBytes[0]);

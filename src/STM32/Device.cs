@@ -63,7 +63,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         /// <summary>
         /// Sends the Get command to the device.
         /// </summary>
-        internal static void Get(IReadWrite communicationPort, byte bootloaderVersion, out Bootloader.Commands[] supportedCommands)
+        internal static void Get(IReadWrite communicationPort, out byte bootloaderVersion, out Bootloader.Commands[] supportedCommands)
         {
             byte[] sendData = null;
             byte[] data = null;
@@ -101,8 +101,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
             {
                 GetBytes(communicationPort, out data, 1, ref bytesRead);
                 if (bytesRead != 1) throw new CommunicationException("Failed to get bootloader version.");
-                // The value is stored in a by-value parameter, so the caller never sees the
-                // version.
                 bootloaderVersion = data[0];
             }
             catch (CommunicationException ex)
@@ -123,7 +121,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
 
             try
             {
-                AcknowlegedResponse(communicationPort);
+                if (!AcknowlegedResponse(communicationPort)) throw new CommunicationException("Get command response not acknowledged.");
             }
             catch (CommunicationException ex)
             {

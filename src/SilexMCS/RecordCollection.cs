@@ -74,7 +74,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.SilexMCS
                     for (int hexDigit = 0; hexDigit <= arrayLength - 1; hexDigit++)
                     {
                         //This could also be written using Convert.ToByte()
-                        byte.TryParse(recordString.Substring(1 + hexDigit * 2, 2), NumberStyles.HexNumber, provider, out arrayBytes[hexDigit]);
+                        if (!byte.TryParse(recordString.Substring(1 + hexDigit * 2, 2), NumberStyles.HexNumber, provider, out arrayBytes[hexDigit])) throw new FileFormatException("Hex record has invalid byte format - '" + recordString + "'");
                         checksum += arrayBytes[hexDigit];
                     }
 

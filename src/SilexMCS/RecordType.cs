@@ -3,12 +3,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.SilexMCS
     public enum RecordType
     {
         /// <summary>
-        /// These numbers are the same as in the IntelHex enum, and type 3 is left out in the same
-        /// way.
+        /// These numbers are the same as in the IntelHex enum.
         /// </summary>
         DataRecord = 0,
         EndOfFileRecord = 1,
         ExtendedSegmentAddressRecord = 2,
+        StartSegmentAddressRecord = 3,
         ExtendedLinearAddressRecord = 4,
         StartLinearAddressRecord = 5
     };

@@ -24,12 +24,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
             }
         }
 
-        [Fact]
-        public void InvalidSRecordLineIsNamedByItsNumber()
+        [Theory]
+        [InlineData("S1 not a record")]
+        [InlineData("")]
+        public void InvalidSRecordLineIsNamedByItsNumber(string line)
         {
             using (var standIn = new StandIn())
             {
-                string path = standIn.Write("bad.s", "S00600004844521B", "S1 not a record");
+                string path = standIn.Write("bad.s", "S00600004844521B", line);
 
                 var error = Assert.Throws<FormatException>(() => SRecordCollection.Create(path));
                 Assert.Contains("line 2", error.Message);
@@ -63,6 +65,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Tests
 
                 Assert.Equal(expected, Server.SoftwareVersionState(standIn.Folder, device));
             }
+        }
+
+        [Fact]
+        public void McsRecordTextCarriesItsTypeAndChecksum()
+        {
+            var record = new SilexMCS.Record(0x0010, SilexMCS.RecordType.DataRecord) { Data = new byte[] { 1, 2, 3 } };
+
+            Assert.Equal(":03001000010203E7", record.RecordString());
         }
 
         [Fact]

@@ -70,10 +70,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Core
         /// </returns>
         public override string ToString()
         {
-            // The parts are joined with no separator. Major 1, minor 2, revision 3 gives "123",
-            // and major 1, minor 23, revision 0 gives "1230". The string cannot be split back into
-            // its parts.
-            return _major.ToString() + _minor.ToString() + _revision.ToString();
+            // The parts are joined with dots, so major 1, minor 23, revision 0 gives "1.23.0".
+            return _major.ToString() + "." + _minor.ToString() + "." + _revision.ToString();
         }
 
         #endregion

@@ -60,9 +60,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
             get { return _description; }
             set
             {
-                // The check is on the current field rather than the value, and the field starts as
-                // String.Empty.
-                if (_description == null)
+                if (value == null)
                 {
                     throw new Exception("Value cannot be null.");
                 }

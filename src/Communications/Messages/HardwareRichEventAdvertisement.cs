@@ -30,9 +30,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
             get { return _notes; }
             set
             {
-                // The check is on the current field rather than the value, and the field starts as
-                // String.Empty.
-                if (_notes == null) 
+                if (value == null) 
                 { 
                     throw new Exception("Notes cannot be null."); 
                 }

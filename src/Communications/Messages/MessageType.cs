@@ -129,8 +129,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
         MGMSG_MOD_SET_FIFOPAE = 0x3C0,
         MGMSG_MOD_SET_FIFOPAF = 0x3C1,
         MGMSG_MOD_SET_HWPARAMSINITIALISED = 0x3C2,
-        MGMSG_MOD_REQ_HWPARAMSINITIALISED = 0xC3C3,
-        MGMSG_MOD_GET_HWPARAMSINITIALISED = 0xC3C4,
+        MGMSG_MOD_REQ_HWPARAMSINITIALISED = 0x3C3,
+        MGMSG_MOD_GET_HWPARAMSINITIALISED = 0x3C4,
         /// <summary>
         /// Motor codes start at 0x400. Most groups take three consecutive values, in the order set,
         /// request, get.

@@ -109,7 +109,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
             // Check in the message type is defined.
             MessageType messageType;
             // The message ID must be a MessageType member. Defined IDs that are not handled in the
-            // switch throw instead of returning false.
+            // switch return false as well.
             if (Enum.IsDefined(typeof(MessageType), (int)messageID))
             {
                 messageType = (MessageType)messageID;
@@ -140,7 +140,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
                     message = new HardwareRichEventAdvertisement(data);
                     break;
                 default:
-                    throw new Exception("Missing implementation for LegacyUSBPacket parsing.");
+                    // No class is parsed for this message type.
+                    return false;
             }
 
             // Shouldn't happen if the valid messages types are being handled.
@@ -149,7 +150,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
                 packet = new LegacyUSBPacket(message);
 
                 // Left-most bit of the destination byte is to be ignored. See 6.4.
-                packet.DestinationAddress = bytes[4] ^ 0x80;
+                packet.DestinationAddress = bytes[4] & 0x7F;
                 packet.SourceAddress = bytes[5];
                 return true;
             }

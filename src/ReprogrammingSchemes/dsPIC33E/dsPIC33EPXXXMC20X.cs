@@ -111,7 +111,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.ReprogrammingSchemes.dsPI
                 throw new HexFileReadException("Unable to read ", _hexFileName, exc);
             }
 
-            if (_hexFileEntries == null &&
+            if (_hexFileEntries == null ||
                 _hexFileEntries.Length == 0)
             {
                 throw new HexFileReadException("HEX file is empty", _hexFileName, null);

@@ -83,13 +83,13 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Common.Extensions.System
                 if (i == 0 && badStart)
                 {
                     // The first byte takes the single leading digit alone.
-                    Int32.TryParse("0" + hexString.Substring(0, 1), NumberStyles.HexNumber, culture, out parsedByte);
+                    if (!Int32.TryParse("0" + hexString.Substring(0, 1), NumberStyles.HexNumber, culture, out parsedByte)) { return false; }
                 }
                 else
                 {
                     // After the lone first digit, pairs start one character earlier. For "ABC", i
                     // = 1 reads "BC" at offset 1.
-                    Int32.TryParse(hexString.Substring(badStart ? i * 2 - 1 : i * 2, 2), NumberStyles.HexNumber, culture, out parsedByte);
+                    if (!Int32.TryParse(hexString.Substring(badStart ? i * 2 - 1 : i * 2, 2), NumberStyles.HexNumber, culture, out parsedByte)) { return false; }
                 }
                 bytes[i] = (byte)parsedByte;
             }

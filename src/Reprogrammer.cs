@@ -505,7 +505,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
             catch (Exception ex)
             {
-                // The steps run in this order: detach the handler, close the port that the failed
+                // The steps run in this order: detach the handler, close the ports that the failed
                 // scheme left open, clear Reprogramming, notify ProgrammingError subscribers, then
                 // rethrow so the worker's completion also carries the error.
                 _backgroundWorker.DoWork -= bwStartReprogramming_DoWork;

@@ -71,10 +71,10 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             // The removed device is taken before removal, so its parent link can be cleared and
             // the event can report it with its old index.
-            var objRemovedFT_Device = _devices[index];
+            var objRemovedDevice = _devices[index];
             _devices.RemoveAt(index);
-            objRemovedFT_Device.ParentDevice = null;
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, objRemovedFT_Device, index));
+            objRemovedDevice.ParentDevice = null;
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, objRemovedDevice, index));
         }
 
         internal void Add(Device device)

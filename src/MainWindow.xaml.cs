@@ -38,7 +38,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// And too, after the xml is loaded up the resrouces are found and this window is visible to the
         /// reprogrammer instance.
         /// </summary>
-        private Reprogrammer _repgorammer;
+        private Reprogrammer _reprogrammer;
 
         public MainWindow()
         {
@@ -46,28 +46,28 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             // The reprogrammer is the instance declared in the window's XAML resources, so this
             // lookup only works after InitializeComponent.
-            _repgorammer = (FindResource("TheReprogrammer") as Reprogrammer);
+            _reprogrammer = (FindResource("TheReprogrammer") as Reprogrammer);
 
             // Setting the context to null first makes the tree rebind even when the same
             // collection is assigned again.
             DeviceView.DataContext = null;            
-            DeviceView.DataContext = _repgorammer.USBNodes;
-            _repgorammer.ProgrammingComplete += new Reprogrammer.ProgrammingCompleteHandler(_repgorammer_ProgrammingComplete);
-            _repgorammer.ProgrammingError += new Reprogrammer.ProgrammingErrorHandler(_repgorammer_ProgrammingError);
+            DeviceView.DataContext = _reprogrammer.USBNodes;
+            _reprogrammer.ProgrammingComplete += new Reprogrammer.ProgrammingCompleteHandler(_reprogrammer_ProgrammingComplete);
+            _reprogrammer.ProgrammingError += new Reprogrammer.ProgrammingErrorHandler(_reprogrammer_ProgrammingError);
 
             // Runs last because batch mode can start reprogramming straight away, which needs the
             // tree binding and the event handlers already in place.
             ProcessCommandLineArguments();
         }
 
-        void _repgorammer_ProgrammingError(object sender, ThreadExceptionEventArgs e)
+        void _reprogrammer_ProgrammingError(object sender, ThreadExceptionEventArgs e)
         {
             // The error may be raised off the UI thread, so the message box is posted to the
             // dispatcher.
             Dispatcher.BeginInvoke(new Action(() => { MessageBox.Show(this, e.Exception.Message, "Error"); }));
         }
 
-        void _repgorammer_ProgrammingComplete(object sender, EventArgs e)
+        void _reprogrammer_ProgrammingComplete(object sender, EventArgs e)
         {
             // if we're supposed to exit when programming is complete, check now
             if(ExitOnReprogrammingComplete)
@@ -86,7 +86,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             string[] parameters = Environment.GetCommandLineArgs();
 
             // see if the /adv flag was set - for advanced useragetn to display debug messages.
-            _repgorammer.AdvancedMode = parameters.Contains("/adv", StringComparer.InvariantCultureIgnoreCase);
+            _reprogrammer.AdvancedMode = parameters.Contains("/adv", StringComparer.InvariantCultureIgnoreCase);
 
             ExitOnReprogrammingComplete = parameters.Contains("/x", StringComparer.InvariantCultureIgnoreCase);
 
@@ -99,8 +99,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 // argument starting with "/f" counts.
                 if (parameter.StartsWith("/f"))
                 {
-                    _repgorammer.CustomFirmwarePath = parameter.Substring("/f".Length);
-                    _repgorammer.UseCustomFirmwareLocation = true;
+                    _reprogrammer.CustomFirmwarePath = parameter.Substring("/f".Length);
+                    _reprogrammer.UseCustomFirmwareLocation = true;
                 }
 
                 // Check to see if a automatic batch programming add chain (and optional minProductIndex) was passed
@@ -130,14 +130,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
                     if (hostUSBNode != null)
                     {
-                        _repgorammer.AddDeviceManually(hostUSBNode.SerialNumber, hostUSBNode.Description);
+                        _reprogrammer.AddDeviceManually(hostUSBNode.SerialNumber, hostUSBNode.Description);
                         string addDeviceName = addChain[0];
                         if (addChain.Length > 1 && !Int32.TryParse(addChain[1], out minProductIndex)) { minProductIndex = 1; }
                         // Assumes the node just added ends up at index 0 of USBNodes, and that the
                         // device added under it is its first root device.
-                        _repgorammer.AddDeviceManually(_repgorammer.USBNodes[0],addDeviceName, minProductIndex, 80, true);
-                        _repgorammer.DeviceToProgram = _repgorammer.USBNodes[0].RootDevices[0];
-                        _repgorammer.StartReprogrammingDevice();
+                        _reprogrammer.AddDeviceManually(_reprogrammer.USBNodes[0],addDeviceName, minProductIndex, 80, true);
+                        _reprogrammer.DeviceToProgram = _reprogrammer.USBNodes[0].RootDevices[0];
+                        _reprogrammer.StartReprogrammingDevice();
                         // Only the first "/add" argument is acted on; the method returns once it
                         // is handled.
                         return;
@@ -212,7 +212,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             // Reprogrammer nows props up the application
             // when doing reprogramming if the user clicks exit button,
             // don't want the application to exit.
-            e.Cancel = _repgorammer.Busy;
+            e.Cancel = _reprogrammer.Busy;
         }
 
         // implemented so I can create xaml bindings for this value
@@ -273,7 +273,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             // Flashing is offered only when neither programming nor a device search is in
             // progress.
-            e.CanExecute = (_repgorammer.Reprogramming == false) && (_repgorammer.DeviceSearchInProgress == false);
+            e.CanExecute = (_reprogrammer.Reprogramming == false) && (_reprogrammer.DeviceSearchInProgress == false);
             e.Handled = true;
 
         }
@@ -303,7 +303,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             // The dialog is modal and gets the current tree selection as the parent, which can be
             // null or a USB node as well as a device.
             _manualAddDeviceWindow = new ManualAddDeviceWindow();
-            _manualAddDeviceWindow.Reprogrammer = _repgorammer;
+            _manualAddDeviceWindow.Reprogrammer = _reprogrammer;
             _manualAddDeviceWindow.ParentDevice = SelectedDevice;
             _manualAddDeviceWindow.ShowDialog();
             _manualAddDeviceWindow = null;
@@ -311,12 +311,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         private void DiscoverHardwareButton_Click(object sender, RoutedEventArgs e)
         {
-            _repgorammer.StartHardwareDiscovery();
+            _reprogrammer.StartHardwareDiscovery();
         }
 
         private void FlashFirmwareButton_Click(object sender, RoutedEventArgs e)
         {
-            _repgorammer.StartReprogrammingDevice();
+            _reprogrammer.StartReprogrammingDevice();
         }
 
         private void HelpButton_Click(object sender, RoutedEventArgs e)
@@ -363,11 +363,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             if ((e.NewValue != null) && e.NewValue.GetType() == typeof(Device))
             {
-                _repgorammer.DeviceToProgram = e.NewValue as Device;
+                _reprogrammer.DeviceToProgram = e.NewValue as Device;
             }
             else
             {
-                _repgorammer.DeviceToProgram = null;
+                _reprogrammer.DeviceToProgram = null;
             }
 
             SelectedDevice = (DeviceBase)e.NewValue;

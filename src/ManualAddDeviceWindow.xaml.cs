@@ -16,7 +16,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         DeviceBase _parentDevice;
 
-        Reprogrammer _repgorammer;
+        Reprogrammer _reprogrammer;
 
         public ManualAddDeviceWindow()
         {
@@ -151,7 +151,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 return;
             }
 
-            _repgorammer.AddDeviceManually(_parentDevice, SerialNumber.Text, int.Parse(HardwareVersionNumber.Text), DestinationAddress(), true);
+            _reprogrammer.AddDeviceManually(_parentDevice, SerialNumber.Text, int.Parse(HardwareVersionNumber.Text), DestinationAddress(), true);
             Close();
         }
 
@@ -174,7 +174,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         }
 
         public DeviceBase ParentDevice { get { return _parentDevice; } set { _parentDevice = value; } }
-        public Reprogrammer Reprogrammer { get { return _repgorammer; } set { _repgorammer = value; } }
+        public Reprogrammer Reprogrammer { get { return _reprogrammer; } set { _reprogrammer = value; } }
 
         #endregion Properties
     }

@@ -351,7 +351,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// refreshed, every port is opened and purged, all nodes are queried, and then every port
         /// is closed. DeviceSearchInProgress is cleared whether the steps succeed or fail.
         /// </summary>
-        private void DiscoverHarwdare()
+        private void DiscoverHardware()
         {
             DeviceSearchInProgress = true;
             try
@@ -360,7 +360,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 DiscoverUSBNodes();
                 OpenAllUSBNodeComms();
                 PurgeAllUSBNodes();
-                SendAndProcessDescoveryMessages();
+                SendAndProcessDiscoveryMessages();
                 CloseAllUSBNodeComms();
                 // The search loop leaves progress at 100, so this resets it to 0 for the next
                 // operation.
@@ -436,7 +436,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             try
             {
 
-                DiscoverHarwdare();
+                DiscoverHardware();
             }
             catch (Exception ex)
             {
@@ -463,37 +463,37 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 {
                     case Server.ProgrammingRoutine.DSPProgramming:
                         {
-                            ReprogramDeviceUsingDSPSceheme();
+                            ReprogramDeviceUsingDSPScheme();
                             break;
                         }
 
                     case Server.ProgrammingRoutine.FPGAProgramming:
                         {
-                            ReprogramDeviceUsingSTM32FPGASceheme();
+                            ReprogramDeviceUsingSTM32FPGAScheme();
                             break;
                         }
 
                     case Server.ProgrammingRoutine.PIC24F:
                         {
-                            ReprogramDeviceUsingPIC24FSceheme();
+                            ReprogramDeviceUsingPIC24FScheme();
                             break;
                         }
 
                     case Server.ProgrammingRoutine.PIC33F:
                         {
-                            ReprogramDeviceUsingPIC33FSceheme();
+                            ReprogramDeviceUsingPIC33FScheme();
                             break;
                         }
 
                     case Server.ProgrammingRoutine.PICProgramming:
                         {
-                            ReprogramDeviceUsingPICSceheme();
+                            ReprogramDeviceUsingPICScheme();
                             break;
                         }
 
                     case Server.ProgrammingRoutine.STM32:
                         {
-                            ReprogramDeviceUsingSTM32Sceheme();
+                            ReprogramDeviceUsingSTM32Scheme();
                             break;
                         }
 
@@ -527,7 +527,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// operator power cycle, and streams each record as raw bytes. It ends with a power cycle
         /// when the target cannot reset itself.
         /// </summary>
-        private void ReprogramDeviceUsingDSPSceheme()
+        private void ReprogramDeviceUsingDSPScheme()
         {
             USBNode objUSBNode;
             byte[] bytBytes;
@@ -724,9 +724,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         /// <summary>
         /// This scheme erases, writes, verifies and resets through the PIC24FJ64GA104 bootloader
-        /// helpers. Write progress is reported through WriteProgessUpdateHandler.
+        /// helpers. Write progress is reported through WriteProgressUpdateHandler.
         /// </summary>
-        private void ReprogramDeviceUsingPIC24FSceheme()
+        private void ReprogramDeviceUsingPIC24FScheme()
         {
             RecordCollection objRawRecords;
             USBNode objUSBNode;
@@ -767,7 +767,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
 
             PIC24FJ64GA104.EraseProgramMemory(objUSBNode);
-            PIC24FJ64GA104.WriteProgramMemory(objUSBNode, objSortedRecords, WriteProgessUpdateHandler);
+            PIC24FJ64GA104.WriteProgramMemory(objUSBNode, objSortedRecords, WriteProgressUpdateHandler);
 
             PIC24FJ64GA104.VerifyOK(objUSBNode);
             PIC24FJ64GA104.Reset(objUSBNode);
@@ -785,7 +785,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// then issues Go. The target gets into the bootloader by power cycle, by message, or by
         /// CBUS pulse.
         /// </summary>
-        private void ReprogramDeviceUsingSTM32Sceheme()
+        private void ReprogramDeviceUsingSTM32Scheme()
         {
             RecordCollection objRawRecords;
             USBNode objUSBNode;
@@ -907,12 +907,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
 
 
-            STM32.Device.EnterSysteMemoryBootMode(objUSBNode);
+            STM32.Device.EnterSystemMemoryBootMode(objUSBNode);
             STM32.Bootloader.Commands[] cmds;
             STM32.Device.Get(objUSBNode, out options, out cmds);
             // Only pages 0 to 4 are erased, so the image written next must fit within them.
             STM32.Device.ExtendedEraseMemory(objUSBNode, new ushort[] { 0, 1, 2, 3, 4 });
-            STM32.Device.WriteToMemory(objUSBNode, objSortedRecords, WriteProgessUpdateHandler);
+            STM32.Device.WriteToMemory(objUSBNode, objSortedRecords, WriteProgressUpdateHandler);
             STM32.Device.Go(objUSBNode);
             objUSBNode.Purge();
             objUSBNode.CloseComms();
@@ -927,17 +927,17 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             set
             {
                 _customFirmwarePath = value;
-                OnCustomFirmwareLPathChanged();
+                OnCustomFirmwarePathChanged();
             }
         }
 
-        private void ReprogramDeviceUsingSTM32FPGASceheme()
+        private void ReprogramDeviceUsingSTM32FPGAScheme()
         {
             // The STM32 FPGA routine uses the plain FPGA path with no STM32-specific steps.
-            ReprogramDeviceUsingFPGASceheme();
+            ReprogramDeviceUsingFPGAScheme();
         }
 
-        private void ReprogramDeviceUsingFPGASceheme()
+        private void ReprogramDeviceUsingFPGAScheme()
         {
             USBNode objUSBNode;
             byte[] bytData = new byte[40];
@@ -1063,7 +1063,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// This scheme is the same flow as PIC24F, using the dsPIC33FJ32MC304 helpers. The reset
         /// message goes to address 0x50.
         /// </summary>
-        private void ReprogramDeviceUsingPIC33FSceheme()
+        private void ReprogramDeviceUsingPIC33FScheme()
         {
             RecordCollection objRawRecords;
             USBNode objUSBNode;
@@ -1101,7 +1101,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             
 
             DSPIC33FJ32MC304.EraseProgramMemory(objUSBNode);
-            DSPIC33FJ32MC304.WriteProgramMemory(objUSBNode, objSortedRecords, WriteProgessUpdateHandler);
+            DSPIC33FJ32MC304.WriteProgramMemory(objUSBNode, objSortedRecords, WriteProgressUpdateHandler);
 
             DSPIC33FJ32MC304.VerifyOK(objUSBNode);
             DSPIC33FJ32MC304.Reset(objUSBNode);
@@ -1113,7 +1113,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             UpdateProgress(0);
         }
 
-        private void WriteProgessUpdateHandler(int written, int totalToWrite)
+        private void WriteProgressUpdateHandler(int written, int totalToWrite)
         {
             // Write progress is scaled to the range 0 to 95. For example, 512 of 1024 written
             // gives 95*512/1024 = 47. A totalToWrite of 0 gives a non-finite double, and the int
@@ -1126,7 +1126,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// This is the legacy PIC scheme. Each row is read, patched with the record's data, and
         /// written back, all through messages addressed 0/0.
         /// </summary>
-        private void ReprogramDeviceUsingPICSceheme()
+        private void ReprogramDeviceUsingPICScheme()
         {
             USBNode objUSBNode;
 
@@ -1206,7 +1206,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     // The device's current contents are copied in first and the record's data is
                     // laid over them, so bytes past the record's length keep their existing
                     // values. Either source longer than 16 bytes throws.
-                    objAdvertisement.MemeoryContents.CopyTo(bytBytes, 0);
+                    objAdvertisement.MemoryContents.CopyTo(bytBytes, 0);
                     objRecord.Data.CopyTo(bytBytes, 0);
 
                     objPacket = new LegacyUSBPacket(new MemoryAddressContentsSet((uint)objRecord.Address, bytBytes));
@@ -1274,7 +1274,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             OnPropertyChanged("UseCustomFirmwareLocation");
         }
 
-        internal void OnCustomFirmwareLPathChanged()
+        internal void OnCustomFirmwarePathChanged()
         {
             OnPropertyChanged("CustomFirmwarePath");
         }
@@ -1417,11 +1417,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
         }
 
-        internal void SendAndProcessDescoveryMessages()
+        internal void SendAndProcessDiscoveryMessages()
         {
             for (int i = 0; i <= USBNodes.Count - 1; i++)
             {
-                SendAndProcessDescoveryMessage(USBNodes[i]);
+                SendAndProcessDiscoveryMessage(USBNodes[i]);
                 // Progress counts completed nodes. For example, with 3 nodes it reports 33, then
                 // 66, then 100.
                 UpdateProgress((int)(100 * (i + 1) / (double)USBNodes.Count));
@@ -1579,7 +1579,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             SetBytesSent();
         }
 
-        internal bool DevProgrammble(ref Device objDevice)
+        internal bool DevProgrammable(ref Device objDevice)
         {
             bool functionReturnValue = false;
             if (objDevice != null & objDevice != null)
@@ -1772,7 +1772,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// device address, and racks are queried at the host address and then bay by bay. An
         /// unlisted prefix throws.
         /// </summary>
-        internal void SendAndProcessDescoveryMessage(USBNode objUSBNode)
+        internal void SendAndProcessDiscoveryMessage(USBNode objUSBNode)
         {
             DeviceInformationAdvertisement objDeviceAdvertisementMessage;
             bool blnDeviceOnline;

@@ -978,14 +978,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// Splits a 90-byte hardware-information message into its fields. Any substring or
         /// conversion failure is rethrown as ArgumentException.
         /// </summary>
-        internal static void CMessageToHardwareInfo(string strMessage, out string lngSerialNumber,
+        internal static void CMessageToHardwareInfo(string strMessage, out string strSerialNumber,
                     out string strSoftwareVersion, out string strShortDescription, out string strLongDescription,
                     out int lngHardwareVersionNumber, out int lngHardwareModStateNumber,
                     out string strFirmwareTimeStamp, out int lngBootloaderVersion)
         {
             string serialNumberHex;
 
-            lngSerialNumber = "";
+            strSerialNumber = "";
 
             // A hardware-information message is exactly 90 characters long, one character per
             // byte: the 6-byte header plus 84 data bytes.
@@ -1010,14 +1010,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     {
                         // The first character in the serial number is 0.
                         // The serial number can be converted.
-                        lngSerialNumber = Convert.CHexStringToLong(Convert.ConvertStringValToHexString(strMessage.Substring(7, 4).ReverseString())).ToString();
+                        strSerialNumber = Convert.CHexStringToLong(Convert.ConvertStringValToHexString(strMessage.Substring(7, 4).ReverseString())).ToString();
                     }
                     else
                     {
                         // The first character in the serial number is not a 0.
                         // The device serial number will be set to being wrong
                         // when this false is returned
-                        lngSerialNumber = "";
+                        strSerialNumber = "";
                     }
                 }
                 else

@@ -201,12 +201,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
         }
 
-        public bool NodeSerialNumberExist(string lngSerialNumber)
+        public bool NodeSerialNumberExist(string strSerialNumber)
         {
             foreach (USBNode node in this)
             {
                 // Plain string equality, so it is case-sensitive and matches null to null.
-                if (lngSerialNumber == node.SerialNumber)
+                if (strSerialNumber == node.SerialNumber)
                 {
                     return true;
                 }
@@ -250,11 +250,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// Both branches add the node in the same way, so sKey has no effect here. It must still
         /// not be null, or Length throws.
         /// </summary>
-        public USBNode Add(string lngSerialNumber, string strDescription, string sKey)
+        public USBNode Add(string strSerialNumber, string strDescription, string sKey)
         {
             USBNode objNewUSBNode = null;
             objNewUSBNode = new USBNode();
-            objNewUSBNode.SerialNumber = lngSerialNumber;
+            objNewUSBNode.SerialNumber = strSerialNumber;
             objNewUSBNode.Description  = strDescription;
 
             if (sKey.Length == 0)

@@ -18,7 +18,7 @@ internal class DSPIC33FJ32MC304 : Device
 
         internal const int UserMemorySpaceLowerAddress = 0x00000000;
         internal const int UserMemorySpaceUpperAddress = 0x007FFFFF;
-        internal const int ProgramStartAddress2 = 0x00000000;
+        internal const int ProgramStartAddress = 0x00000000;
         internal const int ProgramEndAddress = 0x000057FF;
         internal const int BootloaderStartAddress = 0x00000400;
         internal const int EraseBlockSize = 0x00000800;
@@ -50,11 +50,11 @@ internal class DSPIC33FJ32MC304 : Device
             {
                 // Erases the whole program range 0x0000..0x57FF, which is 22 blocks sent in a
                 // single command.
-                EraseMemoryRange(communicationPort, ProgramStartAddress2, ProgramEndAddress);
+                EraseMemoryRange(communicationPort, ProgramStartAddress, ProgramEndAddress);
             }
             catch (CommunicationException ex)
             {
-                throw new CommunicationException(String.Format("Failed to erase PIC program memory space. (Addresses {0:x} to {1:x})", ProgramStartAddress2, ProgramEndAddress), ex);
+                throw new CommunicationException(String.Format("Failed to erase PIC program memory space. (Addresses {0:x} to {1:x})", ProgramStartAddress, ProgramEndAddress), ex);
             }
         }
 
@@ -205,7 +205,7 @@ internal class DSPIC33FJ32MC304 : Device
             int rowEndAddress = 0;
             int index = 0;
             int rowAddress = 0;
-            bool recordbisisWrittenFlag = false;
+            bool recordIsWrittenFlag = false;
             DataRecordCollection rowRecords = new DataRecordCollection();
 
             int numberOfBytes = 0;
@@ -213,9 +213,9 @@ internal class DSPIC33FJ32MC304 : Device
 
             foreach (DataRecord dataRecord in dataRecords)
             {
-                recordbisisWrittenFlag = false;
+                recordIsWrittenFlag = false;
                 index = 0;
-                while (recordbisisWrittenFlag == false)
+                while (recordIsWrittenFlag == false)
                 {
                     if (rowRecord == null)
                     {
@@ -258,7 +258,7 @@ internal class DSPIC33FJ32MC304 : Device
                             Array.Copy(dataRecord.Data, index, rowRecord.Data, rowIndex, numberOfBytes);
                             rowIndex = rowIndex + numberOfBytes;
                             index = index + numberOfBytes;
-                            recordbisisWrittenFlag = true;
+                            recordIsWrittenFlag = true;
                         }
                         else
                         {

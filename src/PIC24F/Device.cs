@@ -119,10 +119,10 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
             byte[] incomingBytes = new byte[1];
             int STXCount = 0; //Count the number of STX's encountered. A data packet should be proceeded by 2 STX characters
             bool receiveComplete = false;
-            int checkSumYes = 0;
+            int checksum = 0;
             int receiveCount = 0;
-            List<byte> sentData = new List<byte>();
             List<byte> receivedData = new List<byte>();
+            List<byte> completeReceivedPacket = new List<byte>();
 
             do
             {
@@ -144,9 +144,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
                 if (STXCount == 2)
                 {
                     receiveCount = 0;
-                    receivedData = new List<byte>();
-                    receivedData.Add((byte)Bootloader.ControlCharacters.STX);
-                    receivedData.Add((byte)Bootloader.ControlCharacters.STX);
+                    completeReceivedPacket = new List<byte>();
+                    completeReceivedPacket.Add((byte)Bootloader.ControlCharacters.STX);
+                    completeReceivedPacket.Add((byte)Bootloader.ControlCharacters.STX);
 
                     while (receiveComplete == false)
                     {
@@ -154,7 +154,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
                         bytesRead = 0;
                         communicationPort.Read(ref incomingBytes, 1, ref bytesRead);
                         if (bytesRead == 0) throw new TimeoutException("Timeout reading byte from communication port.");
-                        receivedData.Add(incomingBytes[0]);
+                        completeReceivedPacket.Add(incomingBytes[0]);
 
                         switch (incomingBytes[0])
                         {
@@ -182,8 +182,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
                         // escaped STX or ETX is data too.
                         if (escaped | (!(incomingBytes[0] == (byte)Bootloader.ControlCharacters.STX) & !(incomingBytes[0] == (byte)Bootloader.ControlCharacters.ETX)))
                         {
-                            checkSumYes += incomingBytes[0];
-                            sentData.Add(incomingBytes[0]);
+                            checksum += incomingBytes[0];
+                            receivedData.Add(incomingBytes[0]);
                             receiveCount++;
                             // A payload that reaches the limit throws OverflowException, which is
                             // not retried.
@@ -197,9 +197,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
             while (true);
 
 
-            if ((byte)(checkSumYes & 0xFF) != 0x00) throw new ChecksumErrorException("Received data packet has an invalid checksum.");
+            if ((byte)(checksum & 0xFF) != 0x00) throw new ChecksumErrorException("Received data packet has an invalid checksum.");
 
-            data = sentData.ToArray();
+            data = receivedData.ToArray();
         }
 
         internal static void SendPacket(IWrite communicationPort, byte[] packetData, int numberOfBytes)

@@ -24,7 +24,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
         //Even multiples of 2048 can be used for erasing flash blocks
         internal const int UserMemorySpaceLowerAddress = 0x000000;
         internal const int UserMemorySpaceUpperAddress = 0x7FFFFF;
-        internal const int ProgramStartAddress2 = 0x000000; //Reset Start
+        internal const int ProgramStartAddress = 0x000000; //Reset Start
         internal const int ProgramEndAddress = 0xABFF; //Last Program Memory Address
         internal const int BootloaderStartAddress = 0x000400;
         /// <summary>
@@ -52,11 +52,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
             {
                 // Wraps the generic range erase so the exception message names the program memory
                 // range in hex.
-                EraseMemoryRange(communicationPort, ProgramStartAddress2, ProgramEndAddress);
+                EraseMemoryRange(communicationPort, ProgramStartAddress, ProgramEndAddress);
             }
             catch (CommunicationException e)
             {
-                throw new CommunicationException(String.Format("Failed to erase PIC program memory space. (Addresses {0:x} to {1:x})", ProgramStartAddress2, ProgramEndAddress), e);
+                throw new CommunicationException(String.Format("Failed to erase PIC program memory space. (Addresses {0:x} to {1:x})", ProgramStartAddress, ProgramEndAddress), e);
             }
         }
 

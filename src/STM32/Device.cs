@@ -31,7 +31,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
 
             try
             {
-                return AcknowlegedResponse(communicationPort);
+                return AcknowledgedResponse(communicationPort);
             }
             catch (Exception ex)
             {
@@ -42,7 +42,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         /// <summary>
         /// Waits for an acknowledgement after a command has been sent.
         /// </summary>
-        private static bool AcknowlegedResponse(IRead communicationPort)
+        private static bool AcknowledgedResponse(IRead communicationPort)
         {
             byte[] data = new Byte[1];
             int bytesRead = 0;
@@ -121,7 +121,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
 
             try
             {
-                if (!AcknowlegedResponse(communicationPort)) throw new CommunicationException("Get command response not acknowledged.");
+                if (!AcknowledgedResponse(communicationPort)) throw new CommunicationException("Get command response not acknowledged.");
             }
             catch (CommunicationException ex)
             {
@@ -183,7 +183,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         /// <remarks>Once a command is received to erase all or part of the flash memory, the device must be powered 
         /// cycled to return to user code.
         /// </remarks>
-        internal static void EnterSysteMemoryBootMode(IReadWrite communicationPort)
+        internal static void EnterSystemMemoryBootMode(IReadWrite communicationPort)
         {
             byte[] sendData = new byte[1] { Bootloader.EnterSystemBootModeSpecialCommand };
 

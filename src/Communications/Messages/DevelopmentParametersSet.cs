@@ -57,25 +57,25 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
         internal override byte[] Bytes(int destination, int source)
         {
 
-            System.IO.MemoryStream _mess = new System.IO.MemoryStream();
-            System.IO.BinaryWriter _testing = new System.IO.BinaryWriter(_mess);
+            System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+            System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream);
 
             // Message ID (2 bytes)
-            _testing.Write((UInt16)IDNumber);
+            binaryWriter.Write((UInt16)IDNumber);
 
             // Number of extra data bytes
-            _testing.Write((UInt16)NumberOfDevelopmentParameters);
+            binaryWriter.Write((UInt16)NumberOfDevelopmentParameters);
 
             // Destination (1 byte)
             // Bit 0x80 is # Destination has extra bytes (set to 1 for legacy APT devices)
-            _testing.Write((byte)(destination + 0x80));
+            binaryWriter.Write((byte)(destination + 0x80));
 
             // Source (1 byte)
-            _testing.Write((byte)source);
+            binaryWriter.Write((byte)source);
 
-            _testing.Write(_parameters.ToArray(), 0, NumberOfDevelopmentParameters);
+            binaryWriter.Write(_parameters.ToArray(), 0, NumberOfDevelopmentParameters);
 
-            return _mess.ToArray(); 
+            return memoryStream.ToArray(); 
         }
         #endregion
 

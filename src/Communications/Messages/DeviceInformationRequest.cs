@@ -18,22 +18,22 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
         /// </summary>
         internal override byte[] Bytes(int destination, int source)
         {
-            System.IO.MemoryStream _mess = new System.IO.MemoryStream();
-            System.IO.BinaryWriter _testing = new System.IO.BinaryWriter(_mess);
+            System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+            System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream);
 
             // Message ID (2 bytes)
-            _testing.Write((UInt16)IDNumber);
+            binaryWriter.Write((UInt16)IDNumber);
 
-            _testing.Write((UInt16)0);
+            binaryWriter.Write((UInt16)0);
 
             // Destination (1 byte)
             // Bit 0x80 is # Destination has extra bytes (set to 1 for legacy APT devices)
-            _testing.Write((byte)destination);
+            binaryWriter.Write((byte)destination);
 
             // Source (1 byte)
-            _testing.Write((byte)source);
+            binaryWriter.Write((byte)source);
 
-            return _mess.ToArray();
+            return memoryStream.ToArray();
         }
         #endregion
 

@@ -32,7 +32,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
         /// <summary>
         /// Throws when the instance was built without data bytes, because the list is then null.
         /// </summary>
-        public System.Collections.ObjectModel.ReadOnlyCollection<byte> MemeoryContents
+        public System.Collections.ObjectModel.ReadOnlyCollection<byte> MemoryContents
         {
             get { return _memoryContents.AsReadOnly(); }
         }
@@ -71,23 +71,23 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
 
         internal override byte[] Bytes(int destination, int source)
         {
-            System.IO.MemoryStream _mess = new System.IO.MemoryStream();
-            System.IO.BinaryWriter _testing = new System.IO.BinaryWriter(_mess);
+            System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
+            System.IO.BinaryWriter binaryWriter = new System.IO.BinaryWriter(memoryStream);
 
             // Message ID (2 bytes)
-            _testing.Write((Int16)IDNumber);
+            binaryWriter.Write((Int16)IDNumber);
 
             // Only the low 16 bits of the address fit in the short-form parameter bytes.
-            _testing.Write((UInt16)_memoryAddress);
+            binaryWriter.Write((UInt16)_memoryAddress);
 
             // Destination (1 byte)
             // Bit 0x80 is # Destination has extra bytes (set to 1 for legacy APT devices)
-            _testing.Write((byte)destination);
+            binaryWriter.Write((byte)destination);
 
             // Source (1 byte)
-            _testing.Write((byte)source);
+            binaryWriter.Write((byte)source);
 
-            return _mess.ToArray();
+            return memoryStream.ToArray();
          }
         #endregion
 

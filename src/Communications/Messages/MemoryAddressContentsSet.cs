@@ -43,7 +43,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
         /// Contents are non-null only when built through the address-and-contents constructor.
         /// After the parameterless constructor this property throws until the list has been set.
         /// </summary>
-        public ReadOnlyCollection<byte> MemeoryContents => _memoryContents.AsReadOnly();
+        public ReadOnlyCollection<byte> MemoryContents => _memoryContents.AsReadOnly();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MemoryAddressContentsSet"/> class.

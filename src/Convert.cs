@@ -75,22 +75,21 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// </summary>
         public static int CHexStringToLong(string strString)
         {
-            int num = 0;
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
-            string str = null;
-            int num5 = 0;
-            num3 = strString.Length;
+            int value = 0;
+            int length = 0;
+            int index = 0;
+            string digit = null;
+            int digitValue = 0;
+            length = strString.Length;
             strString = strString.ToUpper();
             try
             {
-                for (num4 = 0; num4 < num3; num4++)
+                for (index = 0; index < length; index++)
                 {
                     // Shifts the running value one hex digit left before adding the next digit.
-                    num2 *= 0x10;
-                    str = strString.Substring(num4, 1);
-                    switch (str)
+                    value *= 0x10;
+                    digit = strString.Substring(index, 1);
+                    switch (digit)
                     {
                         case "A":
                         case "B":
@@ -98,7 +97,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                         case "D":
                         case "E":
                         case "F":
-                            num5 = (10 + System.Convert.ToInt32(str[0])) - System.Convert.ToInt32("A"[0]);
+                            digitValue = (10 + System.Convert.ToInt32(digit[0])) - System.Convert.ToInt32("A"[0]);
                             break;
 
                         case "0":
@@ -111,22 +110,21 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                         case "7":
                         case "8":
                         case "9":
-                            num5 = System.Convert.ToInt32(str[0]) - System.Convert.ToInt32("0"[0]);
+                            digitValue = System.Convert.ToInt32(digit[0]) - System.Convert.ToInt32("0"[0]);
                             break;
 
                         default:
                             throw (new Exception("Invalid character."));
                     }
-                    num2 += num5;
+                    value += digitValue;
                 }
-                num = num2;
             }
             catch (Exception exception)
             {
                 // Wraps the invalid-character error, keeping it as the inner exception.
                 throw (new Exception("Could not convert.", exception));
             }
-            return num;
+            return value;
         }
 
         /// <summary>
@@ -137,15 +135,15 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             int index = 0;
             string str = "";
-            string str2 = null;
+            string hexDigits = null;
             for (index = 0; index < strStringValue.Length; index++)
             {
-                str2 = int.Parse(strStringValue.Substring(index, 1)).ToString("X");
-                if (str2.Length < 2)
+                hexDigits = int.Parse(strStringValue.Substring(index, 1)).ToString("X");
+                if (hexDigits.Length < 2)
                 {
-                    str2 = "0" + str2;
+                    hexDigits = "0" + hexDigits;
                 }
-                str += str2;
+                str += hexDigits;
             }
             return str;
         }
@@ -156,8 +154,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// </summary>
         public static string OverwriteString(ref string strOriginalString, ref string strOverwriteString)
         {
-            string str = null;
-            str = strOverwriteString;
+            string str = strOverwriteString;
             if (strOriginalString.Length > strOverwriteString.Length)
             {
                 str = str + strOriginalString.Substring(strOverwriteString.Length, strOriginalString.Length - strOverwriteString.Length);
@@ -171,9 +168,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         public static object AddByteArrays(ref byte[] bytFirstArray, ref byte[] bytSecondArray)
         {
             byte[] buffer = null;
-            long num = 0L;
-            // new int() is 0, so this tests that both arrays are non-empty.
-            if ((bytFirstArray.Length != new int()) && (bytSecondArray.Length != new int()))
+            if ((bytFirstArray.Length != 0) && (bytSecondArray.Length != 0))
             {
                 buffer = new byte[bytFirstArray.Length + bytSecondArray.Length];
             }
@@ -181,21 +176,21 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             {
                 // If one array is empty, a copy of the other is returned. If both are empty, an
                 // empty copy is returned.
-                if ((bytFirstArray.Length == new int()) && (bytSecondArray.Length != new int()))
+                if ((bytFirstArray.Length == 0) && (bytSecondArray.Length != 0))
                 {
                     return bytSecondArray.Clone();
                 }
                 return bytFirstArray.Clone();
             }
-            for (num = new int(); num < buffer.Length; num += 1L)
+            for (int index = 0; index < buffer.Length; index++)
             {
-                if (num < bytFirstArray.Length)
+                if (index < bytFirstArray.Length)
                 {
-                    buffer[(int) num] = bytFirstArray[(int) num];
+                    buffer[index] = bytFirstArray[index];
                 }
                 else
                 {
-                    buffer[(int) num] = bytSecondArray[(int) (num - bytFirstArray.Length)];
+                    buffer[index] = bytSecondArray[index - bytFirstArray.Length];
                 }
             }
             return buffer.Clone();
@@ -203,19 +198,18 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         public static int CByteStringToLong(string strByteString)
         {
-            byte[] buffer = null;
-            int num = 0;
+            int value = 0;
             // Encoding.Default is the system ANSI code page, so the bytes depend on the machine's
             // settings.
-            buffer = Encoding.Default.GetBytes(strByteString);
+            byte[] buffer = Encoding.Default.GetBytes(strByteString);
             // The pinned value starts at zero, so strings shorter than four characters leave the
             // high bytes zero. At most the first four bytes fit in it.
-            GCHandle handle = GCHandle.Alloc(num, GCHandleType.Pinned);
+            GCHandle handle = GCHandle.Alloc(value, GCHandleType.Pinned);
             IntPtr ptr = handle.AddrOfPinnedObject();
             Marshal.Copy(buffer, 0, ptr, Math.Min(strByteString.Length, 4));
-            int num2 = Marshal.ReadInt32(ptr);
+            int result = Marshal.ReadInt32(ptr);
             handle.Free();
-            return num2;
+            return result;
         }
 
         /// <summary>
@@ -225,11 +219,10 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         public string ConvertToHex(string asciiString)
         {
             string str = "";
-            string str2 = asciiString;
-            for (int i = 0; i < str2.Length; i++)
+            for (int i = 0; i < asciiString.Length; i++)
             {
-                int num2 = str2[i];
-                str = str + string.Format("{0:x2}", System.Convert.ToUInt32(num2.ToString()));
+                int characterCode = asciiString[i];
+                str = str + string.Format("{0:x2}", System.Convert.ToUInt32(characterCode.ToString()));
             }
             return str;
         }

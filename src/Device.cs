@@ -94,7 +94,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             var handler = PropertyChanged;
             if (handler != null)
             {
-                PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
@@ -171,7 +170,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             }
             catch (Exception)
             {
-                SoftwareState = Thorlabs.MotionControl.FirmwareUpdateUtility.Server.SoftwareState.Unknown;
+                SoftwareState = Server.SoftwareState.Unknown;
             }
         }
 

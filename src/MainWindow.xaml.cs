@@ -233,7 +233,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             var handler = PropertyChanged;
             if (handler != null)
             {
-                PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
@@ -348,7 +347,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             var handler = PropertyChanged;
             if (handler != null)
             {
-                PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }

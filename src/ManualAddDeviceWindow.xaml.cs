@@ -104,7 +104,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             {
                 // Valid bays depend on both the parent's serial number and the typed serial
                 // number, so they are refreshed on every text change.
-                validBays = Server.ValidBayNumbers(((Device)(object)_parentDevice).SerialNumber, SerialNumber.Text);
+                validBays = Server.ValidBayNumbers(((Device)_parentDevice).SerialNumber, SerialNumber.Text);
             }
             else
             {

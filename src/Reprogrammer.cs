@@ -796,7 +796,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             byte options = 0;
 
             objRawRecords = RecordCollection.ReadIntelHexFile(Server.FirmwareFileName(FirmwarePathInUse(), ref m_objDeviceToProgram));
-            objSortedRecords = Thorlabs.MotionControl.FirmwareUpdateUtility.IntelHex.DataRecordCollection.Create(ref objRawRecords);
+            objSortedRecords = DataRecordCollection.Create(ref objRawRecords);
             UpdateProgress(ProgressAfterLoadingFile);
 
 

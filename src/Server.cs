@@ -87,8 +87,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         internal static bool ResetMessageRequiredAfterReprogramming(ref Device objDevice)
         {
             // Always returns false for every device.
-            bool functionReturnValue = false;
-            return functionReturnValue;
+            return false;
         }
 
         /// <summary>
@@ -441,7 +440,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             // If device is a pre-production unit then use Xon/Xoff flow control
             FlowControl functionReturnValue = FlowControl.XonXoffFlowControl;
             // use XonXoff unless someone tell use to do otherwise
-            if (objUSBNode.SerialNumberPreFix == (Int16)SerialNumberPrefix.ODCSerialNumberPrefix & blnReprogrammingMode)
+            if (objUSBNode.SerialNumberPreFix == (int)SerialNumberPrefix.ODCSerialNumberPrefix & blnReprogrammingMode)
             {
                 functionReturnValue = FlowControl.NoFlowControl;
                 return functionReturnValue;
@@ -456,7 +455,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 functionReturnValue = FlowControl.NoFlowControl;
                 return functionReturnValue;
             }
-            else if ((int)objUSBNode.SerialNumberPreFix == (int)SerialNumberPrefix.TECSerialNumberPrefix)
+            else if (objUSBNode.SerialNumberPreFix == (int)SerialNumberPrefix.TECSerialNumberPrefix)
             {
                 functionReturnValue = FlowControl.RTSCTSFlowControl;
                 return functionReturnValue;
@@ -1629,9 +1628,9 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             int parentSerialNumberPrefix, serialNumberPrefix;
 
-            if (parentSerialNumber.Length == (int)Server.SerialNumberStringLength &&
+            if (parentSerialNumber.Length == Server.SerialNumberStringLength &&
                 int.TryParse(parentSerialNumber.Substring(0, 2), out parentSerialNumberPrefix) &&
-                serialNumber.Length == (int)Server.SerialNumberStringLength &&
+                serialNumber.Length == Server.SerialNumberStringLength &&
                 int.TryParse(serialNumber.Substring(0, 2), out serialNumberPrefix))
             {
                 // 13-10-2014 Ticket 32623 - Wrong order of parent serial number detection

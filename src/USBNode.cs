@@ -91,7 +91,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             PropertyChangedEventHandler handler = this.PropertyChanged;
             if (handler != null)
             {
-                var e = new PropertyChangedEventArgs(propertyName);
                 // Raised synchronously on the caller's thread, with no dispatcher marshalling.
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
@@ -168,15 +167,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             get
             {
-                {
-                    return _description;
-                }
+                return _description;
             }
             set
             {
-                {
-                    _description = value;
-                }
+                _description = value;
             }
         }
 
@@ -199,15 +194,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             get
             {
-                {
-                    return _serialNumber;
-                }
+                return _serialNumber;
             }
             set
             {
-                {
-                    _serialNumber = value;
-                }
+                _serialNumber = value;
             }
         }
 
@@ -284,7 +275,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 			while (index < _rootDevices.Count)
 			{
 				//Individually remove all manually added child Devices.
-				Thorlabs.MotionControl.FirmwareUpdateUtility.Device objThisDevice = _rootDevices[index];				
+				Device objThisDevice = _rootDevices[index];				
 				objThisDevice.RemoveManuallyAddedChildDevices();
 
 				//if this is a manually added device then remove it,
@@ -370,10 +361,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         internal void RXTimeOutReset()
         {
-            {
-                // Integer division. A period under 50 ms gives 0, so RXTimedOut is true at once.
-                m_lngCyclesBeforeRXTimeOut = m_lngRXTimeOutPeriod / g_cnstRXPollInterval;
-            }
+            // Integer division. A period under 50 ms gives 0, so RXTimedOut is true at once.
+            m_lngCyclesBeforeRXTimeOut = m_lngRXTimeOutPeriod / g_cnstRXPollInterval;
         }
 
         /// <summary>
@@ -387,7 +376,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             var intBytesInQueue = BytesInRXQueue();
 
-            string sDummy = new string(' ', bytesToRead);
             // Sets the D2XX read timeout to 5000 ms and the write timeout to 1000 ms on every
             // read, whatever RXTimeOutPeriod holds.
             FTDI.Port.SetTimeOuts(_deviceHandle, 5000, 1000);
@@ -404,8 +392,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 throw new Exception("Failed to read RX buffer.", e);
             }
 
-            int lngBytesRequested = bytesToRead;
-            int lngBytesActual = bytesRead;
             OnBytesReceived();
         }
         private void AddPacketToRXHistory(LegacyUSBPacket packet)
@@ -566,7 +552,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         internal void SendRawByte(byte data)
         {
             var bytOut = new byte[] { data };
-            var intBytesWritten = new int();
+            int intBytesWritten;
             try
             {
                 FTDI.Port.Write(_deviceHandle, bytOut, bytOut.Length, out intBytesWritten);
@@ -582,7 +568,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         internal void SendRawBytes(ref byte[] data)
         {
-            var intBytesWritten = new int();
+            int intBytesWritten;
             try
             {
                 FTDI.Port.Write(_deviceHandle, data, data.Length, out intBytesWritten);

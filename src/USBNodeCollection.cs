@@ -151,7 +151,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             if (eh != null)
             {
-                var e = new PropertyChangedEventArgs(propertyName);
                 eh(this, new PropertyChangedEventArgs(propertyName));
             }
         }
@@ -252,8 +251,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         /// </summary>
         public USBNode Add(string strSerialNumber, string strDescription, string sKey)
         {
-            USBNode objNewUSBNode = null;
-            objNewUSBNode = new USBNode();
+            USBNode objNewUSBNode = new USBNode();
             objNewUSBNode.SerialNumber = strSerialNumber;
             objNewUSBNode.Description  = strDescription;
 
@@ -269,10 +267,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             //'Assign a reference to the parent collection, so that events can be bubbled up, and sub nodes
             //'can be removed from a collection by a sub node.
             objNewUSBNode.ParentUSBNodeCollection = this;
-            USBNode USBNode = objNewUSBNode;
             //'Return a reference to the new USBNode.
-            objNewUSBNode = null;
-            return USBNode;
+            return objNewUSBNode;
         }
 
         //'This adds a an already existing Node to the NodeCollection

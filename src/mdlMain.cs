@@ -127,7 +127,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             string strSwitches = string.Join(" ", Environment.GetCommandLineArgs());
             string[] strLineElements;
-            int i;
 
             if ((strSwitches.Length > 0) & (strSwitches.Length >= strSwitch.Length))
             {

@@ -232,7 +232,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
         {
             List<byte> writePacket = new List<byte>();
             int checksum = 0;
-            byte _checksum = new byte();
+            byte checksumByte = 0;
 
             writePacket.Add(0x55);
             writePacket.Add(0x55);
@@ -257,10 +257,10 @@ internal abstract class Device : FirmwareUpdateUtility.Device
          
             // The checksum is the two's complement of the payload sum's low byte. A sum of 0x13
             // gives 0xED, and a sum of 0 gives 0.
-            _checksum = Convert.ToByte((((~(Convert.ToByte(checksum & 0xFF)) & 0xFF))+1) & 0xFF);
+            checksumByte = Convert.ToByte((((~(Convert.ToByte(checksum & 0xFF)) & 0xFF))+1) & 0xFF);
             // The checksum can itself equal a control byte, so it is escaped the same way as the
             // payload.
-            switch (_checksum)
+            switch (checksumByte)
             {
                 case 0x04:
                 case 0x05:
@@ -272,7 +272,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
 
                    break;
             }
-            writePacket.Add(_checksum);
+            writePacket.Add(checksumByte);
             
             writePacket.Add(0x04);
 

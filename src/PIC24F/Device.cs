@@ -205,7 +205,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
         internal static void SendPacket(IWrite communicationPort, byte[] packetData, int numberOfBytes)
         {
             List<byte> sendData = new List<byte>();
-            int j = 0;
             byte checkSum = 0x00;
 
             sendData.Add((byte)Bootloader.ControlCharacters.STX); //Send the two start codes

@@ -137,7 +137,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         {
             byte[] tempData = new byte[numberOfBytesToRead];
             communicationPort.Read(ref tempData, numberOfBytesToRead, ref bytesRead);
-            data = tempData;
             data = new byte[bytesRead];
             //Resize the incoming buffer to include onnly the bytes that were read
             Buffer.BlockCopy(tempData, 0, data, 0, bytesRead);
@@ -203,7 +202,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         internal static void EraseMemory(IReadWrite communicationPort, ushort[] pagesToBeErased)
         {
             byte[] sendData = null;
-            byte[] dataBytes = new byte[pagesToBeErased.Length * 2]; //Erase commnad requires 16bit page numerics
             int i = 0;
             byte bytesXOR = 0x00;
 
@@ -294,7 +292,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         internal static void ExtendedEraseMemory(IReadWrite communicationPort, ushort[] pagesToBeErased)
         {
             byte[] sendData = null;
-            byte[] dataBytes = new byte[pagesToBeErased.Length * 2]; //Erase commnad requires 16bit page numerics
             int i = 0;
             byte bytesXOR = 0x00;
 
@@ -350,7 +347,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
         internal static void WriteToMemory(IReadWrite communicationPort, DataRecord rowRecord)
         {
             byte[] sendData = null;
-            byte bytesXOR = 0;
 
             sendData = new byte[2] { (byte)Bootloader.Commands.WriteMemory, (byte)(0xFF - (int)Bootloader.Commands.WriteMemory) };
 

@@ -78,14 +78,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.SilexMCS
                         checksum += arrayBytes[hexDigit];
                     }
 
-                    length = (int)arrayBytes[0];
+                    length = arrayBytes[0];
 
                     // The total is 1 length byte, 2 address bytes, 1 type byte, the data and 1
                     // checksum byte, so 5 plus the length.
                     if (!(arrayLength == (5 + length))) throw new FileFormatException("Invalid record length - '" + recordString + "'");
 
                     // The record address is big-endian.
-                    recordAddress = (int)(arrayBytes[2] + arrayBytes[1] * 256);
+                    recordAddress = arrayBytes[2] + arrayBytes[1] * 256;
 
                     if (!Enum.IsDefined(typeof(RecordType), (int)arrayBytes[3])) throw new FileFormatException("Invalid record type - '" + recordString + "'");
 
@@ -119,9 +119,6 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.SilexMCS
         /// </summary>
         internal static Byte[] ReadRawSilexMCSFile(string path)
         {
-            CultureInfo provider = CultureInfo.InvariantCulture;
-            RecordCollection records = new RecordCollection();
-            byte[] allBytesFromFile = null;
             try
             {
                 return System.IO.File.ReadAllBytes(path);

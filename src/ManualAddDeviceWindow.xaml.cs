@@ -165,11 +165,11 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 int bayNumber = int.Parse(BayNumber.Text);
                 // Bay 1 maps to 0x21, bay 2 to 0x22, and so on; bay numbers come only from the
                 // offered list.
-                return 0x21 + bayNumber - 1;
+                return Server.SRCDEST_MOD_BAY0 + bayNumber - 1;
             }
             else
             {
-                return 0x50;
+                return Server.SRCDEST_USBUNIT;
             }
         }
 

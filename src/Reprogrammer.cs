@@ -558,7 +558,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             objUSBNode.OpenComms(Server.FlowControlTypeNeeded(m_objDeviceToProgram.ParentUSBNode(), true), FTD2XX.FTDI.Parity.None);
 
 
-            // For a "75" node with a parent, the packet goes to address 17 with the bay number in
+            // For a "75" node with a parent, the packet goes to the rack with the bay number in
             // byte 8. Message IDs other than RackBay1 to RackBay6 leave byte 8 at zero.
             if (objUSBNode.SerialNumber.StartsWith("75") & (m_objDeviceToProgram.ParentDevice != null))
             {
@@ -597,8 +597,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
 
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 17;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_RACK;
                 objUSBNode.SendLegacyPacket(objPacket);
                 System.Threading.Thread.Sleep(1000);
                 // This drops whatever arrived during the one-second wait, so later reads do not
@@ -615,7 +615,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 bytData[5] = 7;
 
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
                 objPacket.DestinationAddress = m_objDeviceToProgram.MessageDestinationID;
                 objUSBNode.SendLegacyPacket(objPacket);
 
@@ -672,8 +672,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
 
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 17;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_RACK;
                 objUSBNode.SendLegacyPacket(objPacket);
                 System.Threading.Thread.Sleep(1000);
                 objUSBNode.ClearAllBuffersAndMessageQueue();
@@ -682,7 +682,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             if (Server.PrimeMessageRequired(ref m_objDeviceToProgram))
             {
                 objPacket = new LegacyUSBPacket(new FlashProgrammingEnable());
-                objPacket.SourceAddress = 1;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
                 objPacket.DestinationAddress = m_objDeviceToProgram.MessageDestinationID;
                 objUSBNode.SendLegacyPacket(objPacket);
                 System.Threading.Thread.Sleep(500);
@@ -758,7 +758,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 bytData[5] = 7;
 
                 LegacyUSBPacket objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
                 objPacket.DestinationAddress = m_objDeviceToProgram.MessageDestinationID;
                 objUSBNode.SendLegacyPacket(objPacket);
 
@@ -849,8 +849,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
 
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 17;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_RACK;
                 objUSBNode.SendLegacyPacket(objPacket);
                 // Makes sure that the child program has jumped into Boot loader
 
@@ -883,8 +883,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 bytData[5] = 7;
 
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 0x50;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_USBUNIT;
                 objUSBNode.SendLegacyPacket(objPacket);
 
                 System.Threading.Thread.Sleep(1000);
@@ -987,8 +987,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 bytData[13] = 15; // 0x0f;
 
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 17;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_RACK;
                 objUSBNode.SendLegacyPacket(objPacket);
                 // Makes sure that the child program has jumped into Boot loader
 
@@ -1092,8 +1092,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 bytData[5] = 7;
 
                 LegacyUSBPacket objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 0x50;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_USBUNIT;
                 objUSBNode.SendLegacyPacket(objPacket);
 
                 System.Threading.Thread.Sleep(1000);
@@ -1159,8 +1159,8 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                 // allocation.
                 bytData[0] = 0xA5;
                 objPacket = new LegacyUSBPacket(new DevelopmentParametersSet(bytData));
-                objPacket.SourceAddress = 1;
-                objPacket.DestinationAddress = 0x50;
+                objPacket.SourceAddress = Server.SRCDEST_HOST;
+                objPacket.DestinationAddress = Server.SRCDEST_USBUNIT;
                 objUSBNode.SendLegacyPacket(objPacket);
             }
 
@@ -1374,16 +1374,16 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             {
                 objNode = m_objUSBNodes.Find((CurrentDevice) => CurrentDevice.SerialNumber == foundDeviceInformation.SerialNumber);
 
-                // A device is accepted if its ID equals 67369712 or its upper 16 bits equal
+                // A device is accepted if its ID equals APTUSBDeviceID or its upper 16 bits equal
                 // 0x26c1. Any other device is ignored.
-                if (objNode == null && (foundDeviceInformation.ID == 67369712 || (4294901760 & foundDeviceInformation.ID) == 0x26c10000))
+                if (objNode == null && (foundDeviceInformation.ID == Server.APTUSBDeviceID || (Server.USBVendorIDMask & foundDeviceInformation.ID) == 0x26c10000))
                 {
                     objNode = new USBNode();
                     objNode.SerialNumber = foundDeviceInformation.SerialNumber;
                     objNode.Description = foundDeviceInformation.Description;
                     m_objUSBNodes.AddNode(objNode);
                 }
-                else if (foundDeviceInformation.ID == 67369712 || (0xffff0000 & foundDeviceInformation.ID) == 0x26c10000)
+                else if (foundDeviceInformation.ID == Server.APTUSBDeviceID || (Server.USBVendorIDMask & foundDeviceInformation.ID) == 0x26c10000)
                 {
                     // This branch is reached only when the node already exists, because a null
                     // node with a matching ID takes the first branch.
@@ -1789,30 +1789,30 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             switch (lngPrefix)
             {
 
-                case 24:
-                case 26:
-                case 27:
-                case 28:
-                case 29:
-                case 37:
-                case 44:
-                case 56:
-                case 57:
-                case 58:
-                case 59:
-                case 63:
-                case 64:
-                case 65:
-                case 67:
-                case 68:
-                case 69:
-                case 81:
-                case 82:
-                case 83:
-                case 86:
-                case 97:
-                case 98:
-                    objPacket = new LegacyUSBPacket(new DeviceInformationRequest(), 0x01, (byte)Server.DeviceID.USBDevice);
+                case (int)Server.SerialNumberPrefix.KVSSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KSTSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KDCSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KBDSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KPZSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.MFFSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.PPCSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KLSSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KNASerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KDASerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KSGSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.ODCSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TLDSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TIMSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TBDSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KSCSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KPASerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TPZSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TNASerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TDCSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TLSSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KIMSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.KLDSerialNumberPrefix:
+                    objPacket = new LegacyUSBPacket(new DeviceInformationRequest(), Server.SRCDEST_HOST, (byte)Server.DeviceID.USBDevice);
                     try
                     {
                         objUSBNode.SendLegacyPacket(objPacket);
@@ -1864,29 +1864,29 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     break;
 
 
-                case 20:
-                case 21:
-                case 22:
-                case 25:
-                case 30:
-                case 31:
-                case 35:
-                case 40:
-                case 41:
-                case 43:
-                case 45:
-                case 46:
-                case 49:
-                case 55:
-                case 60:
-                case 80:
-                case 84:
-                case 85:
-                case 87:
-                case 89:
+                case (int)Server.SerialNumberPrefix.STEPPER_SERNUM_PREFIX:
+                case (int)Server.SerialNumberPrefix.PIEZO_SERNUM_PREFIX:
+                case (int)Server.SerialNumberPrefix.NANOTRAK_SERNUM_PREFIX:
+                case (int)Server.SerialNumberPrefix.MINISTEPPER_SERNUM_PREFIX:
+                case (int)Server.SerialNumberPrefix.STEPPER_SERNUM_PREFIX_1CHAN:
+                case (int)Server.SerialNumberPrefix.PIEZO_SERNUM_PREFIX_1CHAN:
+                case (int)Server.SerialNumberPrefix.MINISTEPPER_SERNUM_PREFIX_1CHAN:
+                case (int)Server.SerialNumberPrefix.STEPPER_SERNUM_PREFIX_1CHAN_BSC101:
+                case (int)Server.SerialNumberPrefix.PIEZO_SERNUM_PREFIX_1CHAN_BPC101:
+                case (int)Server.SerialNumberPrefix.DCSERVO_SERNUM_PREFIX_1CHAN:
+                case (int)Server.SerialNumberPrefix.LongTravelStageSerialPrefix:
+                case (int)Server.SerialNumberPrefix.MLJSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.LabJack2SeriaPrefix:
+                case (int)Server.SerialNumberPrefix.K10CR1SerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.OTSSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TSTSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TSGSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TSCSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TECSerialNumberPrefix:
+                case (int)Server.SerialNumberPrefix.TQDSerialNumberPrefix:
                     // For this group, a FlashProgrammingDisable is sent before the information
                     // request.
-                    objPacket = new LegacyUSBPacket(new FlashProgrammingDisable(), 0x01, (byte)Server.DeviceID.USBDevice);
+                    objPacket = new LegacyUSBPacket(new FlashProgrammingDisable(), Server.SRCDEST_HOST, (byte)Server.DeviceID.USBDevice);
                     try
                     {
                         objUSBNode.SendLegacyPacket(objPacket);
@@ -1897,13 +1897,13 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     }
 
                     // this is a bug in the TPZ piezo controller software, but can now happen on a TPZ using APT
-                    if (objUSBNode.SerialNumberPreFix == 25)
+                    if (objUSBNode.SerialNumberPreFix == (int)Server.SerialNumberPrefix.MINISTEPPER_SERNUM_PREFIX)
                     {
                         // Prefix 25 gets a 1.9-second pause between the two messages.
                         System.Threading.Thread.Sleep(1900);
                     }
 
-                    objPacket = new LegacyUSBPacket(new DeviceInformationRequest(), 0x01, (byte)Server.DeviceID.USBDevice);
+                    objPacket = new LegacyUSBPacket(new DeviceInformationRequest(), Server.SRCDEST_HOST, (byte)Server.DeviceID.USBDevice);
                     try
                     {
                         objUSBNode.SendLegacyPacket(objPacket);
@@ -1952,14 +1952,14 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     break;
 
 
-                case 70:
-                case 71:
-                case 72:
-                case 73:
-                case 75:
-                case 77:
-                case 95:
-                    objPacket = new LegacyUSBPacket(new DeviceInformationRequest(), 0x01, (byte)Server.DeviceID.RackControllerHost);
+                case (int)Server.SerialNumberPrefix.MOTOR_SERNUM_PREFIX_3CHAN:
+                case (int)Server.SerialNumberPrefix.PIZEO_SERNUM_PREFIX_3CHAN:
+                case (int)Server.SerialNumberPrefix.HYBRID_SERNUM_PREFIX_3CHAN:
+                case (int)Server.SerialNumberPrefix.BRUSHLESS_SERNUM_PREFIX_3CHAN:
+                case (int)Server.SerialNumberPrefix.MIDIRACK_SERNUM_PREFIX_USB:
+                case (int)Server.SerialNumberPrefix.TDI_BRUSHLESS_SERNUM_PREFIX:
+                case (int)Server.SerialNumberPrefix.PPC102MainMPU:
+                    objPacket = new LegacyUSBPacket(new DeviceInformationRequest(), Server.SRCDEST_HOST, (byte)Server.DeviceID.RackControllerHost);
                     try
                     {
                         objUSBNode.SendLegacyPacket(objPacket);
@@ -2014,7 +2014,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                     lngBaySize = objDeviceAdvertisementMessage.NumberOfChannels;
                     for (int i = 0; i < lngBaySize; i++)
                     {
-                        objPacket = new LegacyUSBPacket(new RackBayUsedRequest { BayIndex = i }, 0x01, (byte)Server.DeviceID.RackControllerHost);
+                        objPacket = new LegacyUSBPacket(new RackBayUsedRequest { BayIndex = i }, Server.SRCDEST_HOST, (byte)Server.DeviceID.RackControllerHost);
                         try
                         {
                             objUSBNode.SendLegacyPacket(objPacket);
@@ -2047,7 +2047,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                             // Bay addresses are consecutive from RackBay1. For example, bay index
                             // 2 is RackBay1 + 2.
                             objPacket.DestinationAddress = ((byte)Server.DeviceID.RackBay1) + i; // rack bay here;
-                            objPacket.SourceAddress = 0x01;
+                            objPacket.SourceAddress = Server.SRCDEST_HOST;
                             try
                             {
                                 objUSBNode.SendLegacyPacket(objPacket);
@@ -2063,7 +2063,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                                 // On prefix 75, the reply's source is forced to the queried bay's
                                 // address, so the MessageDestinationID stored below matches the
                                 // bay.
-                                if (objUSBNode.SerialNumberPreFix == 75 && objPacket.SourceAddress != ((byte)Server.DeviceID.RackBay1) + i)
+                                if (objUSBNode.SerialNumberPreFix == (int)Server.SerialNumberPrefix.MIDIRACK_SERNUM_PREFIX_USB && objPacket.SourceAddress != ((byte)Server.DeviceID.RackBay1) + i)
                                 {
                                     objPacket.SourceAddress = (byte)(((byte)Server.DeviceID.RackBay1) + i);
                                 }

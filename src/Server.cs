@@ -1054,7 +1054,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             // A bay-status message is a bare 6-byte header. The bay number and the status travel
             // in the header's parameter bytes.
-            if (strMessage.Length != 6)
+            if (strMessage.Length != MGMSG_PKT_HDR_SIZE)
             {
                 throw new Exception("Invalid message format.");
             }
@@ -1665,7 +1665,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
         {
             int serialNumberPrefix;
 
-            if (serialNumber.Length == 8 && int.TryParse(serialNumber.Substring(0, 2), out serialNumberPrefix))
+            if (serialNumber.Length == SerialNumberStringLength && int.TryParse(serialNumber.Substring(0, 2), out serialNumberPrefix))
             {
                 // --- The BPC101 & BMM 001 have 3 HW revisions
                 if (serialNumberPrefix == (int)SerialNumberPrefix.PIEZO_SERNUM_PREFIX_1CHAN_BPC101 ||

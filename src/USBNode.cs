@@ -434,7 +434,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             int rxBufferSize = 0;
             byte[] responseBuffer;
-            byte[] headerBuffer = new byte[6];
+            byte[] headerBuffer = new byte[Server.MGMSG_PKT_HDR_SIZE];
             byte[] remainingMessageBuffer = new byte[] { };
 
             int totalBytesRead;
@@ -443,17 +443,17 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
             var runningTime = TimeSpan.Zero;
             var startTime = DateTime.Now;
 
-            while ((rxBufferSize < 6) & (runningTime.TotalMilliseconds < 2000))
+            while ((rxBufferSize < Server.MGMSG_PKT_HDR_SIZE) & (runningTime.TotalMilliseconds < DefaultCommsTimeOutPeriod))
             {
                 FTDI.Port.NumberOfBytesInRxBuffer(_deviceHandle, out rxBufferSize);
                 runningTime = DateTime.Now - startTime;
             }
-            if (rxBufferSize < 6)
+            if (rxBufferSize < Server.MGMSG_PKT_HDR_SIZE)
             {
                 throw new TimeoutException("Timeout waiting for RX message");
             }
 
-            FTDI.Port.Read(_deviceHandle, ref headerBuffer, 6, out ret);
+            FTDI.Port.Read(_deviceHandle, ref headerBuffer, Server.MGMSG_PKT_HDR_SIZE, out ret);
             OnBytesReceived();
             // Keeps the queued count in step after taking the header, so the second wait is
             // measured against what is left.
@@ -462,7 +462,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
             if (bytesToRead > 0) //if there are no remaining bytes to read, we can skip this step
             {
-                while ((rxBufferSize < bytesToRead) & (runningTime.TotalMilliseconds < 2000))
+                while ((rxBufferSize < bytesToRead) & (runningTime.TotalMilliseconds < DefaultCommsTimeOutPeriod))
                 {
                     FTDI.Port.NumberOfBytesInRxBuffer(_deviceHandle, out rxBufferSize);
                     runningTime = DateTime.Now - startTime;

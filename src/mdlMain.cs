@@ -68,7 +68,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
                                 intSN = int.Parse(strDevicePathArray[1] + "000000");
                                 intHWVersion = 1;
                             }
-                            else if (strDevicePathArray[1].Length == 8 & intPositionOfHyphen == -1)
+                            else if (strDevicePathArray[1].Length == Server.SerialNumberStringLength & intPositionOfHyphen == -1)
                             {
                                 intSN = int.Parse(strDevicePathArray[1]);
                                 intHWVersion = 1;

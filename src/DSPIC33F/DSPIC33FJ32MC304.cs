@@ -137,7 +137,7 @@ internal class DSPIC33FJ32MC304 : Device
         {
             byte[] sendData = new byte[1];
             byte[] receivedData = new byte[262];
-            sendData[0] = 0x08;
+            sendData[0] = (byte)Bootloader.BootloaderCommands.VerifyOk;
 
             try
             {
@@ -161,7 +161,7 @@ internal class DSPIC33FJ32MC304 : Device
 
             sendData = new byte[(4 + (rowRecord.Data.Length) + 1)];
 
-            sendData[0] = 0x02;
+            sendData[0] = (byte)Bootloader.BootloaderCommands.WriteProgramMemory;
             sendData[1] = 0x01;
             sendData[2] = Convert.ToByte(rowRecord.Address & 0x000000FF);
             sendData[3] = Convert.ToByte((rowRecord.Address & 0x0000FF00) / 0x00000100);

@@ -71,7 +71,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
 
             byte[] receivePacket = new byte[MaxPacketSize];
 
-            sendPacket[0] = Convert.ToByte(0x03);
+            sendPacket[0] = (byte)Bootloader.BootloaderCommands.EraseProgramMemory;
             sendPacket[1] = Convert.ToByte(numberOfBlocks);
             sendPacket[2] = Convert.ToByte(address & 0x000000FF);
             sendPacket[3] = Convert.ToByte((address & 0x0000FF00) / 0x00000100); 
@@ -132,7 +132,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
                {
                    throw new TimeoutException("Timeout reading byte from communication port.");
                }
-               if (packetSnippet[0] == 0x55)
+               if (packetSnippet[0] == (byte)Bootloader.ControlCharacters.STX)
                {
                    count++;
                }
@@ -149,8 +149,8 @@ internal abstract class Device : FirmwareUpdateUtility.Device
                    
                    completeReceivedPacket=new List<byte>();
                    
-                   completeReceivedPacket.Add(0x55);
-                   completeReceivedPacket.Add(0x55);
+                   completeReceivedPacket.Add((byte)Bootloader.ControlCharacters.STX);
+                   completeReceivedPacket.Add((byte)Bootloader.ControlCharacters.STX);
 
                    bool endOfPacketFlag = false;
 
@@ -167,7 +167,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
 
                        switch (packetSnippet[0])
                        {
-                           case 0x04:
+                           case (byte)Bootloader.ControlCharacters.ETX:
 
                                endOfPacketFlag = true;
                                break;
@@ -175,7 +175,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
                            // An escape byte is followed by a literal byte. That literal then takes
                            // the place of the escape in packetSnippet, so it is checked and summed
                            // below like ordinary data.
-                           case 0x05:
+                           case (byte)Bootloader.ControlCharacters.DLE:
 
                                escaped = true;
                                bytesread = 0;
@@ -191,7 +191,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
                        }
                        // Unescaped 0x55 and 0x04 are framing bytes and are excluded from the sum
                        // and the data. An escaped literal of the same value is data.
-                       if (escaped | (!(packetSnippet[0] == 0x55) & !(packetSnippet[0] == 0x04)))
+                       if (escaped | (!(packetSnippet[0] == (byte)Bootloader.ControlCharacters.STX) & !(packetSnippet[0] == (byte)Bootloader.ControlCharacters.ETX)))
                        {
                            checksum = checksum + packetSnippet[0];
                            receivedData.Add(packetSnippet[0]);
@@ -234,17 +234,17 @@ internal abstract class Device : FirmwareUpdateUtility.Device
             int checksum = 0;
             byte checksumByte = 0;
 
-            writePacket.Add(0x55);
-            writePacket.Add(0x55);
+            writePacket.Add((byte)Bootloader.ControlCharacters.STX);
+            writePacket.Add((byte)Bootloader.ControlCharacters.STX);
 
             for (int dataCount = 0; dataCount <= (numberOfBytes - 1); dataCount++)
             {
                 switch (packetData[dataCount])
                 {
-                    case 0x04:
-                    case 0x05:
-                    case 0x55:
-                        writePacket.Add(0x05);
+                    case (byte)Bootloader.ControlCharacters.ETX:
+                    case (byte)Bootloader.ControlCharacters.DLE:
+                    case (byte)Bootloader.ControlCharacters.STX:
+                        writePacket.Add((byte)Bootloader.ControlCharacters.DLE);
                        break;
                     default:
 
@@ -262,10 +262,10 @@ internal abstract class Device : FirmwareUpdateUtility.Device
             // payload.
             switch (checksumByte)
             {
-                case 0x04:
-                case 0x05:
-                case 0x55:
-                    writePacket.Add(0x05);
+                case (byte)Bootloader.ControlCharacters.ETX:
+                case (byte)Bootloader.ControlCharacters.DLE:
+                case (byte)Bootloader.ControlCharacters.STX:
+                    writePacket.Add((byte)Bootloader.ControlCharacters.DLE);
                    break;
 
                 default:
@@ -274,7 +274,7 @@ internal abstract class Device : FirmwareUpdateUtility.Device
             }
             writePacket.Add(checksumByte);
             
-            writePacket.Add(0x04);
+            writePacket.Add((byte)Bootloader.ControlCharacters.ETX);
 
             communicationPort.Write(writePacket.ToArray(), 0, writePacket.Count);
         }

@@ -59,7 +59,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.IntelHex
                     // Eleven characters is the shortest possible line: the colon plus five bytes
                     // (length, two address bytes, type and checksum).
                     if (record.Length < 11) { throw new System.IO.FileFormatException("Hex record is too short - '" + record + "'"); }
-                    if (!record.StartsWith(":")) { throw new System.IO.FileFormatException("Hex record is missing start character - '" + record + "'"); }
+                    if (!record.StartsWith(Record.StartCode)) { throw new System.IO.FileFormatException("Hex record is missing start character - '" + record + "'"); }
                     if (((record.Length - 1) % 2) != 0) { throw new System.IO.FileFormatException("Hex record has invalid byte format - '" + record + "'"); }
 
                     bytes = (int)((record.Length - 1) * 0.5);

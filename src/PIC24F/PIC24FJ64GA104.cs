@@ -133,7 +133,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
             byte[] txPacket = new byte[1];
             byte[] rxPacket = new byte[262];
 
-            txPacket[0] = 0x08; //PICbootCommands.VERIFY_OK;
+            txPacket[0] = (byte)Bootloader.BootloaderCommands.VerifyOk;
 
             try
             {
@@ -157,7 +157,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
             // starts at index 5.
             txPacket = new byte[4 + rowRecord.Data.Length + 1];
 
-            txPacket[0] = 0x02; //PICbootCommands.WRITE_PROGRAM_MEMORY;
+            txPacket[0] = (byte)Bootloader.BootloaderCommands.WriteProgramMemory;
             txPacket[1] = 0x01; //enable modify bootloader
             txPacket[2] = (byte)((rowRecord.Address & 0x000000FF) >> 0); //LSB of address
             // Dividing by WriteBlockSize (256) is the same as shifting right 8 bits, so this byte
@@ -239,7 +239,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.PIC24F
                         rowIndex = 0;
                         // Converts the word address back to a byte address so it can be compared
                         // with the record addresses.
-                        rowLowerAddress = dataRowStartAddress * 2;
+                        rowLowerAddress = dataRowStartAddress * BytesPerAddress;
                         rowUpperAddress = rowLowerAddress + WriteBlockSize - 1;
 
                         rowRecords.Add(row);

@@ -52,7 +52,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.STM32
                 GetBytes(communicationPort, out data, 1, ref bytesRead);                
                 if(bytesRead != 1) throw new TimeoutException("No acknowledgement received.");
                 // Only 0x79 counts as acknowledge; any other byte read is treated as a rejection.
-                return data[0] == 0x79;
+                return data[0] == Bootloader.ACK;
             }
             catch (Exception ex)
             {

@@ -68,7 +68,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
 
             // Destination (1 byte)
             // Bit 0x80 is # Destination has extra bytes (set to 1 for legacy APT devices)
-            binaryWriter.Write((byte)(destination + 0x80));
+            binaryWriter.Write((byte)(destination + ExtraBytesMask));
 
             // Source (1 byte)
             binaryWriter.Write((byte)source);

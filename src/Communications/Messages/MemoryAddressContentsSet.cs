@@ -110,7 +110,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.Messages
             // Adding 0x80 (ExtraBytesMask) marks the header as followed by a data packet. This
             // only sets the top bit cleanly for destinations below 0x80; for example, 0x21 becomes
             // 0xA1.
-            bw.Write((byte)((int)destination + 0x80));
+            bw.Write((byte)(destination + ExtraBytesMask));
             bw.Write((byte)source);
             // As in the request, the address is sent in 16-bit words: byte address 0x1000 is
             // written as 0x0800. An odd address loses its low bit, and the cast keeps only the low

@@ -29,13 +29,13 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
         {
             // With fewer than 6 bytes the header is incomplete. Destination is byte 4 and source
             // is byte 5.
-            if(header.Length < 6)
+            if(header.Length < MessageBase.MessageHeaderSize)
             {
                 numberOfExtraBytes = 0;
                 return false;
             }
             // Check the left-most bit of the destination byte. See 6.4.
-            if ((header.ElementAt(4) & 0x80) != 0)
+            if ((header.ElementAt(4) & MessageBase.ExtraBytesMask) != 0)
             {
                 // If the next byte is a little-endian 16 bit unsigned integer that expresses
                 // the number of extra bytes following the source byte. If the destination
@@ -57,7 +57,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
         {
             packet = null;
 
-            if (bytes.Length < 6)
+            if (bytes.Length < MessageBase.MessageHeaderSize)
             {
                 return false;
             }
@@ -67,7 +67,7 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
             byte[] data;
 
             // Check the left-most bit of the destination byte. See 6.4.
-            if ((bytes.ElementAt(4) & 0x80) != 0)
+            if ((bytes.ElementAt(4) & MessageBase.ExtraBytesMask) != 0)
             {
                 // If the next byte is a little-endian 16 bit unsigned integer that expresses the number of extra bytes following the source byte.
                 numberOfExtraBytes = BitConverter.ToUInt16(bytes.SubArray(2, 2), 0);
@@ -85,12 +85,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility.Communications.USB
                  * returning false prevents reading off the end of the bytes array should numberOfExtraBytes not match the number
                  * of bytes in the array (logic in the 'else' branch depends on data being numberOfExtraBytes + 6 in length).
                  */
-                if (6 + numberOfExtraBytes != bytes.Length)
+                if (MessageBase.MessageHeaderSize + numberOfExtraBytes != bytes.Length)
                 {
                     return false;
                 }
                 // The data is from and including the 7th byte onwards. See 6.4.
-                data = bytes.SubArray(6, bytes.Length - 6);
+                data = bytes.SubArray(MessageBase.MessageHeaderSize, bytes.Length - MessageBase.MessageHeaderSize);
             }
             // Data is from and including the 3rd byte, that is the 2nd and 3rd bytes inclusive. See 6.4.
             else

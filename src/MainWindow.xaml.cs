@@ -239,16 +239,12 @@ namespace Thorlabs.MotionControl.FirmwareUpdateUtility
 
         public static RoutedCommand TestCommand = new RoutedCommand();
 
-        // MainWindow.xaml.cs; MainWindow class
         public static RoutedCommand ExitApplicationCommand = new RoutedCommand();
 
-        // MainWindow.xaml.cs; MainWindow class
         public static RoutedCommand DiscoverHardwareCommand = new RoutedCommand();
 
-        // MainWindow.xaml.cs; MainWindow class
         public static RoutedCommand FlashFirmwareCommand = new RoutedCommand();
 
-        // MainWindow.xaml.cs; MainWindow class
         public static RoutedCommand AddDeviceCommand = new RoutedCommand();
 
         private void AddDeviceCommandExecute(object sender, ExecutedRoutedEventArgs e)
